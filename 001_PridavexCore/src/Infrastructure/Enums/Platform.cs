@@ -1,0 +1,9 @@
+namespace Pridavex.Core.Infrastructure.Enums;
+
+public enum Platform
+{
+	None,
+	Android,
+	iOS,
+	Uwp
+}

@@ -1,0 +1,10 @@
+namespace Pridavex.Core.Interfaces.Cryptography;
+
+public interface ISignatureFormatter
+{
+	void SetHashAlgorithm(string algorithm);
+
+	byte[] CreateSignature(byte[] hash);
+
+	bool VerifySignature(byte[] hash, byte[] signature);
+}

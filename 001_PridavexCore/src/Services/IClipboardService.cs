@@ -1,0 +1,6 @@
+namespace Pridavex.Core.Services;
+
+public interface IClipboardService
+{
+	void CopyToClipboard(string text);
+}

@@ -1,0 +1,9 @@
+using MvvmCross.Base;
+
+namespace Pridavex.Core.Services.Interfaces;
+
+public interface IAppFiles
+{
+	string GetAbsoluteSqliteDbPath();
+	string GetAbsoluteTxtLogPath();
+}

@@ -1,0 +1,10 @@
+using MvvmCross.Plugin.Location;
+
+namespace Pridavex.Core.Services.Interfaces;
+
+public interface ILocationService
+{
+	Task TrackLocationAsync();
+
+	MvxGeoLocation GetLastSeenLocation();
+}

@@ -1,0 +1,7 @@
+namespace Pridavex.Core.Services.Interfaces;
+
+public interface IOneTimePasswordProvider
+{
+	string GetCode(string base32Secret, int digits, int counter);
+	string GetCode(byte[] secret, int digits, long counter);
+}

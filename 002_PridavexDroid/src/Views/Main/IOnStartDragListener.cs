@@ -1,0 +1,10 @@
+using AndroidX.RecyclerView.Widget;
+
+namespace Pridavex.Droid.Views.Main {
+    /// <summary>
+    /// Lets a list item's view start a drag on its own ViewHolder.
+    /// </summary>
+    public interface IOnStartDragListener {
+        void OnStartDrag(RecyclerView.ViewHolder viewHolder);
+    }
+}
