@@ -28,7 +28,7 @@ public static class TokenExt
 	/// Unspecified means the type is not known yet, so it is inferred from the token's image file
 	/// name.
 	/// </summary>
-	public static void SetAccountType(Token token, AccountType accountType)
+	public static void SetAccountType(this Token token, AccountType accountType)
 	{
 		token.AccountType = accountType == AccountType.Unspecified ? TrySafeExtractAccountType(token) : accountType;
 	}

@@ -27,7 +27,7 @@ public static class AccountTypeExt
 	/// </summary>
 	public static Dictionary<AccountType, AccountInfo> AccountsDict { get; }
 
-	public static AccountInfo GetDefaultAccountInfo(AccountType type)
+	public static AccountInfo GetDefaultAccountInfo(this AccountType type)
 	{
 		if (AccountsDict.TryGetValue(type, out var value))
 		{

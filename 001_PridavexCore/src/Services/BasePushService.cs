@@ -90,7 +90,7 @@ namespace Pridavex.Core.Services
         /// <summary>
         /// The main Workflow for Confirmation approval
         /// </summary>
-        public async Task ProcessConfirmationRequest(Auth auth, AuthAnswer? answer, bool fromPush)
+        public async Task ProcessConfirmationRequest(Auth auth, AuthAnswer? answer = null, bool isCheckForPendingNeeded = true)
         {
             // One static semaphore is shared by every instance, so only one confirmation request
             // runs at a time across the app. It is released in the finally block, and the state is
@@ -108,7 +108,7 @@ namespace Pridavex.Core.Services
                 // the one in the push. In that case the newer request replaces auth, and account
                 // info is fetched again for it. Captured copies of the first ids are used so the
                 // first fetch never sees that replacement.
-                if (fromPush && accountInfoResponse?.Success == true)
+                if (isCheckForPendingNeeded && accountInfoResponse?.Success == true)
                 {
                     var pendingRequests = await TryFindPendingRequestsForAccountAsync(accountInfoResponse.Result.AccountHash, CancellationToken.None);
                     if (pendingRequests != null
@@ -354,13 +354,13 @@ namespace Pridavex.Core.Services
         {
             if (token.IsCancellationRequested)
             {
-                return null;
+                return Task.FromResult<Auth>(null);
             }
 
             var accountHomeRealm = HomeRealmDbService.GetItems<HomeRealm>().FirstOrDefault(rlm => rlm.accountId == accountId);
             if (accountHomeRealm == null || token.IsCancellationRequested)
             {
-                return null;
+                return Task.FromResult<Auth>(null);
             }
 
             return GetPendingNotificationAsync(accountHomeRealm.homeRealm, accountHomeRealm.accountId, token, retryCount: 1);
@@ -572,8 +572,7 @@ namespace Pridavex.Core.Services
             var encryptedPayload = SignAndEncryptResponse(SerializeHelper.SerializeObject(request), accountHash);
 
             CustomHttpClient http = new CustomHttpClient(homeRealm);
-            var call = http.RequestServer<string, string>("/api/auth/" + authId, encryptedPayload);
-            var response = TaskHelper.RunWithRetriesAsync(() => call, retryCount: 3).ConfigureAwait(false);
+            var response = TaskHelper.RunWithRetriesAsync(() => http.RequestServer<string, string>("/api/auth/" + authId, encryptedPayload), retries: 3).ConfigureAwait(false);
 
             return await response;
         }

@@ -1,8 +1,6 @@
 using System.Net.WebSockets;
 using Microsoft.Extensions.Logging;
 using Pridavex.Core.Diagnostics;
-using Pridavex.Core.Errors;
-using Pridavex.Core.Extensions;
 using Pridavex.Core.Infrastructure;
 using Pridavex.Core.Infrastructure.Helpers;
 using Pridavex.Core.Resources;
@@ -65,7 +63,7 @@ public class CustomHttpClient
         {
             var request = new HttpRequestMessage
             {
-                RequestUri = new Uri($"{_baseAddress}/{apiMethod}"),
+                RequestUri = new Uri($"{_baseAddress}/{apiMethod.TrimStart('/')}"),
                 Method = dataToPost == null ? HttpMethod.Get : HttpMethod.Post
             };
 

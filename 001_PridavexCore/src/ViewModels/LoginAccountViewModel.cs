@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Timers;
 using Pridavex.Core.ApiModels;
-using Pridavex.Core.Entity.Api;
 using Pridavex.Core.Infrastructure;
 using Microsoft.AppCenter.Analytics;
 using MvvmCross.Commands;
@@ -86,6 +85,19 @@ namespace Pridavex.Core.ViewModels
             if (requestorAuth == null)
             {
                 return Task.CompletedTask;
+            }
+
+            var remain = model.GetRemainTime(requestorAuth.RequestorInfoModel.UnixTime);
+            if (remain <= TimeSpan.Zero)
+            {
+                IsTimeExpired = true;
+            }
+            else
+            {
+                timer.Interval = remain.TotalMilliseconds;
+                timer.AutoReset = false;
+                timer.Elapsed += TimerOnElapsed;
+                timer.Start();
             }
 
             // The default issuer image is used only when IconUrl is null. An empty string is kept

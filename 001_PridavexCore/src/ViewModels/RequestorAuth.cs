@@ -1,6 +1,5 @@
 using System;
 using Pridavex.Core.ApiModels;
-using Pridavex.Core.Entity.Api;
 
 namespace Pridavex.Core.ViewModels
 {

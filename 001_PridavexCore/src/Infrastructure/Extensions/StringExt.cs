@@ -5,7 +5,7 @@ namespace Pridavex.Core.Infrastructure.Extensions;
 
 public static class StringExt
 {
-	public static string RemoveSpaces(string? input)
+	public static string RemoveSpaces(this string? input)
 	{
 		var result = Regex.Replace(input ?? string.Empty, @"\s+", "");
 
@@ -16,7 +16,7 @@ public static class StringExt
 	/// Expects two hex digits per byte; an odd trailing character is dropped, so "abc" gives one
 	/// byte, 0xAB.
 	/// </summary>
-	public static byte[] CastHexStringToByteArray(string hexString)
+	public static byte[] CastHexStringToByteArray(this string hexString)
 	{
 		if (string.IsNullOrEmpty(hexString))
 		{

@@ -18,7 +18,7 @@ public interface IPushService
     /// <summary>
     /// Processes the result of an authentication confirmation and sends the appropriate push notification response.
     /// </summary>
-    Task ProcessConfirmationRequest(Auth auth, AuthAnswer authAnswer, bool response = true);
+    Task ProcessConfirmationRequest(Auth auth, AuthAnswer authAnswer = null, bool response = true);
 
     /// <summary>
     /// Checks for pending push notification confirmations from the backup channel and processes them if found.

@@ -1,7 +1,6 @@
 using Pridavex.Core.ApiModels;
 using Pridavex.Core.Enums;
 using Pridavex.Core.Entity;
-using Pridavex.Core.Extentions;
 using Pridavex.Core.Infrastructure;
 using Pridavex.Core.Resources;
 using Pridavex.Core.Services;

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using Pridavex.Core.Entity;
 using Pridavex.Core.Infrastructure;
-using Pridavex.Core.Models;
 using Pridavex.Core.Resources;
 using Pridavex.Core.Services.Interfaces;
 using Pridavex.Core.Services.PromptService;

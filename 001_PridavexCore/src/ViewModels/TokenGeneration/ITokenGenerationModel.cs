@@ -38,6 +38,6 @@ namespace Pridavex.Core.ViewModels.TokenGeneration
         /// Gets the elapsed progress in seconds and as timestamp.
         /// </summary>
         /// <param name="interval">The interval.</param>
-        (int, TimeSpan) GetElapsedProgressInfo(int interval);
+        (int elapsedSeconds, TimeSpan duration) GetElapsedProgressInfo(int interval);
     }
 }
