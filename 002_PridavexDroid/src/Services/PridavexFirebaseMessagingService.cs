@@ -283,8 +283,8 @@ namespace Pridavex.Droid.Services
             // An unknown action gives a null answer, passed on unchanged to the push service.
             var response = intentDataTuple.intentAction switch
             {
-                PridavexFirebaseMessagingService.ConfirmIntentAction => new AuthAnswer(AuthAnswer.Answer.Yes),
-                PridavexFirebaseMessagingService.DeclineIntentAction => new AuthAnswer(AuthAnswer.Answer.No),
+                PridavexFirebaseMessagingService.ConfirmIntentAction => new AuthAnswer(AuthAnswer.Answer.Allow),
+                PridavexFirebaseMessagingService.DeclineIntentAction => new AuthAnswer(AuthAnswer.Answer.Deny),
                 _ => null
             };
             await pushService.ProcessConfirmationRequest(data, response);

@@ -1,5 +1,4 @@
 using Pridavex.Core.Diagnostics;
-using Pridavex.Droid.Base;
 using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.Core;

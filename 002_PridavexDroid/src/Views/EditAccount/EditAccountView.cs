@@ -17,7 +17,7 @@ namespace Pridavex.Droid.Views.EditAccount;
 [MvxFragmentPresentationAttributeX(
     typeof(Pridavex.Core.ViewModels.RootNavigationViewModel),
     Resource.Id.flContentRoot,
-    true, Resource.Animation.slide_in_top, Resource.Animation.puff_out, Resource.Animation.fade_in, Resource.Animation.slide_out_bottom, Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds)]
+    true, Resource.Animation.slide_in_top, Resource.Animation.puff_out, Resource.Animation.fade_in, Resource.Animation.slide_out_bottom, (int)Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds)]
 public class EditAccountView : BaseFragment<EditAccountViewModel>
 {
     private TextViewX userNameHint;
@@ -31,7 +31,7 @@ public class EditAccountView : BaseFragment<EditAccountViewModel>
     {
         // The root takes focus in touch mode, so a tap outside the fields can pull focus off an
         // edit box.
-        var root = new RelativeLayoutX(Context!, null)
+        var root = new RelativeLayoutX(Context!, (MvvmCross.Platforms.Android.Binding.BindingContext.MvxAndroidBindingContext)null)
         {
             Clickable = true,
             FocusableInTouchMode = true

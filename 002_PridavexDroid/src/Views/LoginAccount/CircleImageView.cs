@@ -55,9 +55,9 @@ namespace Pridavex.Droid.Views.LoginAccount
                         // be measured yet and both can still be 0.
                         Post(() =>
                         {
-                            using (var image = service.GetImageFromSvgResource(imageUrl, Width, Height))
+                            using (var image = service.GetImageFromSvgResource(imageUrl, Width, Height) as Android.Graphics.Bitmap)
                             {
-                                SetImageBitmap(image as Android.Graphics.Bitmap);
+                                SetImageBitmap(image);
                             }
                         });
                     }

@@ -57,7 +57,32 @@ public class LoginAccountView : BaseActivity<LoginAccountViewModel>
     {
         base.OnCreate(bundle);
 
+        // The views exist before SetContentView, which binds them.
+        avatarContainer = new RelativeLayoutX(this);
+        avatarImageView = new CircleImageView(this);
+        companyNameView = new TextViewX(this);
+        timeExpiredTextView = new TextViewX(this);
+        userInfoView = new LoginAccountInfoView(this, null);
+        locationInfoView = new LoginAccountInfoView(this, null);
+        timeInfoView = new LoginAccountInfoView(this, null);
+        actionsContainer = new RelativeLayoutX(this);
+        denyButtonView = new LoginAccountButtonView(this, null);
+        allowButtonView = new LoginAccountButtonView(this, null);
+
         SetContentView(Pridavex.Droid.Resource.Layout.login_auth_activity);
+
+        var root = FindViewById<RelativeLayoutX>(Pridavex.Droid.Resource.Id.login_root);
+        avatarContainer.AddView(avatarImageView);
+        avatarContainer.AddView(companyNameView);
+        actionsContainer.AddView(denyButtonView);
+        actionsContainer.AddView(allowButtonView);
+        root.AddView(avatarContainer);
+        root.AddView(userInfoView);
+        root.AddView(locationInfoView);
+        root.AddView(timeInfoView);
+        root.AddView(timeExpiredTextView);
+        root.AddView(actionsContainer);
+        InitializeConstraints(root);
         // The flag stays on only while this screen exists and is cleared again in OnDestroy.
         Window!.SetFlags(Android.Views.WindowManagerFlags.KeepScreenOn,
             Android.Views.WindowManagerFlags.KeepScreenOn);
@@ -143,7 +168,7 @@ public class LoginAccountView : BaseActivity<LoginAccountViewModel>
     {
         // All bindings and styles are applied only on phones. On other platforms the views stay
         // unbound and unstyled.
-        if (App.Platform == Platform.Phone)
+        if (App.Platform == Platform.Android)
         {
             bindingSet.Bind(avatarImageView)
                 .For(x => x.ImageUrl)

@@ -22,7 +22,7 @@ using Lang = Pridavex.Core.Resources.Lang;
 
 namespace Pridavex.Droid.Views.Main;
 
-[MvxFragmentPresentationX(typeof(RootNavigationViewModel), Resource.Id.content_frame)]
+[MvxFragmentPresentationAttributeX(typeof(RootNavigationViewModel), Resource.Id.content_frame)]
 public class MainView
     : BaseFragment<MainViewModel>
     , IOnStartDragListener
@@ -65,7 +65,7 @@ public class MainView
         // This call automatically sets the adapter on this RecylcerView.  
         // Don't set the Adapter in Xml or anywhere else.
         // If you need access to the Adapter, use tableView.Adapter to cast and access Adapter specific members.
-        this.tableViewSource = new MainRecyclerAdapter(this.BindingContext, this, tableView);
+        this.tableViewSource = new MainRecyclerAdapter((MvvmCross.Platforms.Android.Binding.BindingContext.IMvxAndroidBindingContext)this.BindingContext, this, tableView);
 
         // Fixed size lets the recycler skip relayout when the item count changes.
         this.tableView.HasFixedSize = true;
@@ -243,7 +243,7 @@ public class MainView
         // Icons for every account type except None are cached ahead of time for both views,
         // without waiting.
         var imagesToCache = Enum.GetValues<AccountType>()
-            .Where(r => r != AccountType.None)
+            .Where(r => r != AccountType.Unspecified)
             .Select(r => r.GetDefaultAccountInfo().ImageName)
             .ToList();
         TaskHelper.RunNotAwaited(AccountView.ImageConverter.CacheIcons(imagesToCache));

@@ -60,6 +60,7 @@ namespace Pridavex.Droid.Views.SelectAccountType
             labelView = ItemView.FindViewById<TextViewX>(Resource.Id.labelView);
 
             Bind();
+            ApplyStyles();
         }
 
         public static int ViewHeight => 70;

@@ -1,0 +1,349 @@
+// Stand-in for AndroidX AppCompat and Core: support action bar, alert dialogs built of views, AppCompat widgets, notification builder, resources compat.
+using Android.App;
+using Android.Content;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.StandIn;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.Widget;
+using AndroidX.Fragment.App;
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : FragmentActivity
+    {
+        public AppCompatActivity() { }
+
+        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public ActionBar SupportActionBar { get; private set; }
+
+        public void SetSupportActionBar(Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        internal ActionBar(Toolbar toolbar) => Toolbar = toolbar;
+
+        public Toolbar Toolbar { get; }
+
+        public bool DisplayHomeAsUpEnabled { get; private set; }
+
+        public bool DisplayShowHomeEnabled { get; private set; }
+
+        public string Title
+        {
+            get => Toolbar.Title;
+            set => Toolbar.Title = value;
+        }
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
+
+        public void SetDisplayShowHomeEnabled(bool showHome) => DisplayShowHomeEnabled = showHome;
+    }
+
+    public static class AppCompatDelegate
+    {
+        public static bool CompatVectorFromResourcesEnabled { get; set; }
+    }
+
+    public class AppCompatDialog : Dialog
+    {
+        public AppCompatDialog(Context context) : base(context) { }
+
+        public AppCompatDialog(Context context, int theme) : base(context, theme) { }
+    }
+
+    public class AppCompatDialogFragment : DialogFragment
+    {
+        public AppCompatDialogFragment() { }
+
+        protected AppCompatDialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public override Dialog OnCreateDialog(Bundle savedInstanceState) => new AppCompatDialog(Context);
+    }
+
+    /// <summary>
+    /// Its content is made of views: title (android:id/title), message (android:id/message), the custom view,
+    /// one row per item and buttons android:id/button1 (positive), button2 (negative), button3 (neutral).
+    /// Clicking an item or a button runs its listener and dismisses the dialog.
+    /// </summary>
+    public class AlertDialog : AppCompatDialog
+    {
+        private readonly List<(DialogButtonType Which, string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new();
+        private string[] items;
+        private IListAdapter adapter;
+        private IDialogInterfaceOnClickListener itemListener;
+        private View customView;
+
+        protected AlertDialog(Context context) : base(context) { }
+
+        public string Message { get; private set; }
+
+        public Button GetButton(int whichButton) => FindViewById<Button>(ButtonId((DialogButtonType)whichButton));
+
+        private static int ButtonId(DialogButtonType which) => which switch
+        {
+            DialogButtonType.Positive => Android.Resource.Id.Button1,
+            DialogButtonType.Negative => Android.Resource.Id.Button2,
+            _ => Android.Resource.Id.Button3
+        };
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            var root = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+            if (Title != null)
+                root.AddView(new TextView(Context) { Id = Android.Resource.Id.Title, Text = Title });
+            if (Message != null)
+                root.AddView(new TextView(Context) { Id = Android.Resource.Id.Message, Text = Message });
+            if (customView != null)
+                root.AddView(customView);
+            if (items != null || adapter != null)
+            {
+                var list = new LinearLayout(Context) { Id = Android.Resource.Id.List, Orientation = Orientation.Vertical };
+                root.AddView(list);
+                var count = adapter?.Count ?? items.Length;
+                for (int i = 0; i < count; i++)
+                {
+                    var row = adapter?.GetView(i, null, list) ?? new TextView(Context) { Id = Android.Resource.Id.Text1, Text = items[i] };
+                    var which = i;
+                    row.Click += (s, e) =>
+                    {
+                        itemListener?.OnClick(this, which);
+                        Dismiss();
+                    };
+                    list.AddView(row);
+                }
+            }
+            foreach (var (which, text, handler) in buttons.OrderBy(b => b.Which))
+            {
+                var button = new Button(Context) { Id = ButtonId(which), Text = text };
+                button.Click += (s, e) =>
+                {
+                    handler?.Invoke(this, new DialogClickEventArgs((int)which));
+                    Dismiss();
+                };
+                root.AddView(button);
+            }
+            SetContentView(root);
+        }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly AlertDialog dialog;
+
+            public Builder(Context context) => dialog = new AlertDialog(context);
+
+            public Builder SetTitle(string title)
+            {
+                dialog.SetTitle(title);
+                return this;
+            }
+
+            public Builder SetMessage(string message)
+            {
+                dialog.Message = message;
+                return this;
+            }
+
+            public Builder SetCancelable(bool cancelable)
+            {
+                dialog.SetCancelable(cancelable);
+                return this;
+            }
+
+            public Builder SetView(View view)
+            {
+                dialog.customView = view;
+                return this;
+            }
+
+            public Builder SetItems(string[] items, IDialogInterfaceOnClickListener listener)
+            {
+                dialog.items = items;
+                dialog.itemListener = listener;
+                return this;
+            }
+
+            public Builder SetAdapter(IListAdapter adapter, IDialogInterfaceOnClickListener listener)
+            {
+                dialog.adapter = adapter;
+                dialog.itemListener = listener;
+                return this;
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Positive, text, handler);
+
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Negative, text, handler);
+
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Neutral, text, handler);
+
+            public AlertDialog Create() => dialog;
+
+            public AlertDialog Show()
+            {
+                dialog.Show();
+                return dialog;
+            }
+
+            private Builder AddButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                dialog.buttons.RemoveAll(b => b.Which == which);
+                dialog.buttons.Add((which, text, handler));
+                return this;
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Toolbar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public string Title { get; set; }
+    }
+
+    public class AppCompatTextView : TextView
+    {
+        public AppCompatTextView(Context context) : base(context) { }
+        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class AppCompatEditText : EditText
+    {
+        public AppCompatEditText(Context context) : base(context) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class AppCompatImageView : ImageView
+    {
+        public AppCompatImageView(Context context) : base(context) { }
+        public AppCompatImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class AppCompatButton : Button
+    {
+        public AppCompatButton(Context context) : base(context) { }
+        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class AppCompatImageButton : ImageButton
+    {
+        public AppCompatImageButton(Context context) : base(context) { }
+        public AppCompatImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    public class NotificationCompat
+    {
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Notification notification;
+            private readonly List<Action> actions = new();
+
+            public Builder(Context context, string channelId) => notification = new Notification { ChannelId = channelId };
+
+            public Builder SetAutoCancel(bool autoCancel) => Set(() => notification.AutoCancel = autoCancel);
+            public Builder SetSmallIcon(int icon) => Set(() => notification.SmallIcon = icon);
+            public Builder SetPriority(int pri) => Set(() => notification.Priority = pri);
+            public Builder SetContentTitle(string title) => Set(() => notification.ContentTitle = title);
+            public Builder SetContentText(string text) => Set(() => notification.ContentText = text);
+            public Builder SetVisibility(int visibility) => Set(() => notification.Visibility = visibility);
+            public Builder SetSound(Android.Net.Uri sound) => Set(() => notification.Sound = sound);
+            public Builder SetStyle(Style style) => Set(() => notification.BigText = (style as BigTextStyle)?.Text);
+            public Builder SetContentIntent(PendingIntent intent) => Set(() => notification.ContentIntent = intent);
+            public Builder AddAction(Action action) => Set(() => actions.Add(action));
+
+            public Notification Build()
+            {
+                notification.Actions = actions.ToArray();
+                return notification;
+            }
+
+            private Builder Set(System.Action change)
+            {
+                change();
+                return this;
+            }
+        }
+
+        public abstract class Style : Java.Lang.Object { }
+
+        public class BigTextStyle : Style
+        {
+            internal string Text { get; private set; }
+
+            public BigTextStyle BigText(string cs)
+            {
+                Text = cs;
+                return this;
+            }
+        }
+
+        /// <summary>
+        /// A notification button: its title and the pending intent it fires.
+        /// </summary>
+        public class Action : Java.Lang.Object
+        {
+            public Action(int icon, Java.Lang.ICharSequence title, PendingIntent intent)
+            {
+                Icon = icon;
+                Title = title?.ToString();
+                ActionIntent = intent;
+            }
+
+            public int Icon { get; }
+            public string Title { get; }
+            public PendingIntent ActionIntent { get; }
+        }
+    }
+
+    public sealed class NotificationManagerCompat : Java.Lang.Object
+    {
+        private static readonly NotificationManagerCompat Current = new();
+
+        private NotificationManagerCompat() { }
+
+        public static NotificationManagerCompat From(Context context) => Current;
+
+        public bool AreNotificationsEnabled() => true;
+
+        public void Notify(int id, Notification notification) => NotificationManager.Current.Notify(id, notification);
+
+        public void Cancel(int id) => NotificationManager.Current.Cancel(id);
+
+        public void CancelAll() => NotificationManager.Current.CancelAll();
+    }
+}
+
+namespace AndroidX.Core.Content.Resources
+{
+    public static class ResourcesCompat
+    {
+        public static int GetColor(global::Android.Content.Res.Resources res, int id, global::Android.Content.Res.Resources.Theme theme)
+            => ResourceTable.Color(id);
+
+        public static Drawable GetDrawable(global::Android.Content.Res.Resources res, int id, global::Android.Content.Res.Resources.Theme theme)
+            => new() { ResourceId = id };
+    }
+}
