@@ -138,7 +138,7 @@ namespace Pridavex.Device
 
             var view = Find(target, v => true);
             if (view != null)
-                return Do(() => Phone.Tap(view));
+                return Do(() => Phone.Tap(LabelledControl(view)));
 
             var item = MenuItem(target);
             return item != null ? Do(() => Phone.SelectMenuItem(item)) : $"nothing shows {target}";
@@ -306,6 +306,23 @@ namespace Pridavex.Device
                         yield return child;
                 }
             }
+        }
+
+        /// <summary>
+        /// A label that takes no clicks names the one clickable control beside it, as a caption
+        /// under an image button does.
+        /// </summary>
+        private static View LabelledControl(View view)
+        {
+            return Phone.RunOnMainThread(() =>
+            {
+                if (view.Clickable || view.Parent == null || view.Parent is RecyclerView)
+                    return view;
+
+                var controls = Enumerable.Range(0, view.Parent.ChildCount).Select(view.Parent.GetChildAt)
+                    .Where(v => v != view && v.IsShown && v.Clickable).ToList();
+                return controls.Count == 1 ? controls[0] : view;
+            });
         }
 
         private static IMenuItem MenuItem(string title)

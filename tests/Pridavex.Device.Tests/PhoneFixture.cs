@@ -1,4 +1,6 @@
 using Android.StandIn;
+using Pridavex.AuthServer;
+using Pridavex.Core.Services;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -15,6 +17,17 @@ public static class PhoneFixture
         var device = new Device(Directory.CreateTempSubdirectory("pridavex-phone").FullName, "firebase-token-of-this-phone", 52.37, 4.89);
         device.Start();
         return device;
+    }
+
+    /// <summary>
+    /// The sign-in server on a free loopback port; the soft-token activation address setting points
+    /// at it.
+    /// </summary>
+    public static AuthServerHost StartServer()
+    {
+        var server = AuthServerHost.StartAsync(0).GetAwaiter().GetResult();
+        TokenValidationService.SoftTokenServiceAddress = server.HomeRealm;
+        return server;
     }
 
     /// <summary>
