@@ -296,6 +296,11 @@ namespace AndroidX.Fragment.App
 
         public int BackStackEntryCount => backStack.Count;
 
+        /// <summary>
+        /// Raised after a transaction added to the back stack has run and after each pop.
+        /// </summary>
+        public event EventHandler BackStackChanged;
+
         public FragmentTransaction BeginTransaction() => new(this);
 
         /// <summary>
@@ -363,6 +368,7 @@ namespace AndroidX.Fragment.App
             backStack.RemoveAt(backStack.Count - 1);
             transaction.Reverse();
             Host.InvalidateOptionsMenu();
+            BackStackChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -387,6 +393,8 @@ namespace AndroidX.Fragment.App
             if (addToBackStack)
                 backStack.Add(transaction);
             Host.InvalidateOptionsMenu();
+            if (addToBackStack)
+                BackStackChanged?.Invoke(this, EventArgs.Empty);
         }
 
         internal FragmentState HostState => Host.State switch

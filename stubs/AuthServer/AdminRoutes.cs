@@ -65,6 +65,8 @@ internal static class AdminRoutes
         accountHash = a.AccountHash,
         allowed = a.Allowed,
         reason = a.Reason,
+        latitude = a.Payload?.Latitude,
+        longitude = a.Payload?.Longitude,
         receivedAt = a.ReceivedAt
     }).ToList();
 
@@ -78,6 +80,8 @@ internal static class AdminRoutes
         pushToken = a.PushToken,
         modelName = a.Registration?.ModelName,
         osVersion = a.Registration?.OsVersion,
+        latitude = a.Registration?.Latitude,
+        longitude = a.Registration?.Longitude,
         environment = a.Environment,
         registeredAt = a.RegisteredAt
     }).ToList();

@@ -92,6 +92,11 @@ namespace Pridavex.Device
                 if (activity != null)
                     Describe(activity.Window.DecorView, 1, text);
 
+                var menu = Phone.OptionsMenu;
+                var items = Enumerable.Range(0, menu?.Size() ?? 0).Select(i => menu.GetItem(i)).Where(i => i.IsVisible).ToList();
+                if (items.Count > 0)
+                    text.AppendLine($"  menu{string.Concat(items.Select(i => $" \"{i.Title}\""))}");
+
                 foreach (var dialog in Phone.Dialogs)
                 {
                     text.AppendLine($"dialog{(string.IsNullOrEmpty(dialog.Title) ? string.Empty : $" \"{dialog.Title}\"")}");
@@ -362,6 +367,7 @@ namespace Pridavex.Device
             {
                 EditText edit => $" [{edit.Text}]{(string.IsNullOrEmpty(edit.Hint) ? string.Empty : $" hint \"{edit.Hint}\"")}",
                 TextView textView when !string.IsNullOrEmpty(textView.Text) => $" \"{textView.Text}\"",
+                ProgressBar bar => $" {bar.Progress}/{bar.Max}",
                 _ => string.Empty
             };
             var row = view.Parent is RecyclerView list ? $" row {list.IndexOfChild(view) + 1}" : string.Empty;
@@ -372,6 +378,13 @@ namespace Pridavex.Device
                     text.Append(" #").Append(id);
                 text.AppendLine(row + shown);
                 depth++;
+            }
+
+            if (view.Parent is RecyclerView swiped && swiped.GetChildViewHolder(view) is { } holder)
+            {
+                var buttons = holder.SwipeCanvas.Operations.Where(o => o.Kind == "text").OrderBy(o => o.Bounds.Left).ToList();
+                if (buttons.Count > 0)
+                    text.Append(' ', depth * 2).AppendLine($"swiped open:{string.Concat(buttons.Select(b => $" [{b.Text}]"))}");
             }
 
             if (view is ViewGroup group)

@@ -109,7 +109,9 @@ namespace MvvmCross.Commands
 
             try
             {
-                await execution().ConfigureAwait(false);
+                // Resumes on the thread the command ran on (the main thread for a tap), so the
+                // execution has ended once the main thread is idle.
+                await execution();
             }
             finally
             {

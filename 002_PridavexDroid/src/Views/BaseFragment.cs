@@ -19,6 +19,7 @@ namespace Pridavex.Droid.Views
         where TViewModel : class, IBaseViewModel
     {
         private bool showBlockingLoader;
+        private int backStackDepth;
 
         protected BaseFragment() : base()
         {
@@ -52,6 +53,13 @@ namespace Pridavex.Droid.Views
         {
             base.OnCreate(savedInstanceState);
             HasOptionsMenu = MenuId != 0;
+            ParentFragmentManager.BackStackChanged += OnBackStackChanged;
+        }
+
+        public override void OnDestroy()
+        {
+            ParentFragmentManager.BackStackChanged -= OnBackStackChanged;
+            base.OnDestroy();
         }
 
         public virtual View GetFragmentView() => null;
@@ -84,7 +92,20 @@ namespace Pridavex.Droid.Views
         public override void OnResume()
         {
             base.OnResume();
+            backStackDepth = ParentFragmentManager.BackStackEntryCount;
             FragmentVisible();
+        }
+
+        /// <summary>
+        /// A screen laid over this one in an outer container stays resumed beside it; when that
+        /// screen is popped, the view model is told its view appeared again.
+        /// </summary>
+        private void OnBackStackChanged(object sender, EventArgs e)
+        {
+            var depth = ParentFragmentManager.BackStackEntryCount;
+            if (IsResumed && depth < backStackDepth)
+                ViewModel?.ViewAppeared();
+            backStackDepth = depth;
         }
 
         public override void OnHiddenChanged(bool hidden)
