@@ -2,7 +2,8 @@ namespace Pridavex.Core.Resources;
 
 /// <summary>
 /// Display name of each account type, also used as the otpauth issuer of manually added accounts.
-/// Lower-cased with whitespace removed, each value gives the type's image name.
+/// Mapped to its issuer name, lower-cased and with whitespace removed, each value gives the type's
+/// image name.
 /// </summary>
 public static class ServiceNames
 {
