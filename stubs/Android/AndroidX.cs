@@ -17,8 +17,6 @@ namespace AndroidX.AppCompat.App
     {
         public AppCompatActivity() { }
 
-        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public ActionBar SupportActionBar { get; private set; }
 
         public void SetSupportActionBar(Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
@@ -53,22 +51,18 @@ namespace AndroidX.AppCompat.App
     public class AppCompatDialog : Dialog
     {
         public AppCompatDialog(Context context) : base(context) { }
-
-        public AppCompatDialog(Context context, int theme) : base(context, theme) { }
     }
 
     public class AppCompatDialogFragment : DialogFragment
     {
         public AppCompatDialogFragment() { }
 
-        protected AppCompatDialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public override Dialog OnCreateDialog(Bundle savedInstanceState) => new AppCompatDialog(Context);
     }
 
     /// <summary>
-    /// Its content is made of views: title (android:id/title), message (android:id/message), the custom view,
-    /// one row per item and buttons android:id/button1 (positive), button2 (negative), button3 (neutral).
+    /// Its content is made of views: title (android:id/title), message (android:id/message),
+    /// one row per item and buttons android:id/button1 (positive), button2 (negative).
     /// Clicking an item or a button runs its listener and dismisses the dialog.
     /// </summary>
     public class AlertDialog : AppCompatDialog
@@ -77,13 +71,10 @@ namespace AndroidX.AppCompat.App
         private string[] items;
         private IListAdapter adapter;
         private IDialogInterfaceOnClickListener itemListener;
-        private View customView;
 
         protected AlertDialog(Context context) : base(context) { }
 
         public string Message { get; private set; }
-
-        public Button GetButton(int whichButton) => FindViewById<Button>(ButtonId((DialogButtonType)whichButton));
 
         private static int ButtonId(DialogButtonType which) => which switch
         {
@@ -99,8 +90,6 @@ namespace AndroidX.AppCompat.App
                 root.AddView(new TextView(Context) { Id = Android.Resource.Id.Title, Text = Title });
             if (Message != null)
                 root.AddView(new TextView(Context) { Id = Android.Resource.Id.Message, Text = Message });
-            if (customView != null)
-                root.AddView(customView);
             if (items != null || adapter != null)
             {
                 var list = new LinearLayout(Context) { Id = Android.Resource.Id.List, Orientation = Orientation.Vertical };
@@ -155,12 +144,6 @@ namespace AndroidX.AppCompat.App
                 return this;
             }
 
-            public Builder SetView(View view)
-            {
-                dialog.customView = view;
-                return this;
-            }
-
             public Builder SetItems(string[] items, IDialogInterfaceOnClickListener listener)
             {
                 dialog.items = items;
@@ -179,15 +162,7 @@ namespace AndroidX.AppCompat.App
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Negative, text, handler);
 
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Neutral, text, handler);
-
             public AlertDialog Create() => dialog;
-
-            public AlertDialog Show()
-            {
-                dialog.Show();
-                return dialog;
-            }
 
             private Builder AddButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
             {
@@ -203,10 +178,7 @@ namespace AndroidX.AppCompat.Widget
 {
     public class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Toolbar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public string Title { get; set; }
     }
@@ -215,15 +187,12 @@ namespace AndroidX.AppCompat.Widget
     {
         public AppCompatTextView(Context context) : base(context) { }
         public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class AppCompatEditText : EditText
     {
         public AppCompatEditText(Context context) : base(context) { }
-        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected AppCompatEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
@@ -238,16 +207,12 @@ namespace AndroidX.AppCompat.Widget
     public class AppCompatButton : Button
     {
         public AppCompatButton(Context context) : base(context) { }
-        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class AppCompatImageButton : ImageButton
     {
         public AppCompatImageButton(Context context) : base(context) { }
-        public AppCompatImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected AppCompatImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }
@@ -266,7 +231,6 @@ namespace AndroidX.Core.App
             public Builder SetAutoCancel(bool autoCancel) => Set(() => notification.AutoCancel = autoCancel);
             public Builder SetSmallIcon(int icon) => Set(() => notification.SmallIcon = icon);
             public Builder SetPriority(int pri) => Set(() => notification.Priority = pri);
-            public Builder SetContentTitle(string title) => Set(() => notification.ContentTitle = title);
             public Builder SetContentText(string text) => Set(() => notification.ContentText = text);
             public Builder SetVisibility(int visibility) => Set(() => notification.Visibility = visibility);
             public Builder SetSound(Android.Net.Uri sound) => Set(() => notification.Sound = sound);
@@ -326,13 +290,7 @@ namespace AndroidX.Core.App
 
         public static NotificationManagerCompat From(Context context) => Current;
 
-        public bool AreNotificationsEnabled() => true;
-
-        public void Notify(int id, Notification notification) => NotificationManager.Current.Notify(id, notification);
-
         public void Cancel(int id) => NotificationManager.Current.Cancel(id);
-
-        public void CancelAll() => NotificationManager.Current.CancelAll();
     }
 }
 

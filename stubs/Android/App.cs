@@ -29,8 +29,6 @@ namespace Android.App
 
         public Activity() : base((Context)null) { }
 
-        protected Activity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         internal ActivityState State { get; set; }
 
         public Intent Intent { get; set; }
@@ -38,8 +36,6 @@ namespace Android.App
         public string Title { get; set; }
 
         public bool IsFinishing { get; private set; }
-
-        public bool IsDestroyed => State == ActivityState.Destroyed;
 
         public bool IsChangingConfigurations => false;
 
@@ -89,8 +85,6 @@ namespace Android.App
         }
 
         public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
-
-        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         /// <summary>
         /// Runs at once on the main thread, otherwise queues to it.
@@ -261,11 +255,7 @@ namespace Android.App
     {
         public Service() : base((Context)null) { }
 
-        protected Service(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public virtual void OnCreate() { }
-
-        public virtual void OnDestroy() { }
     }
 
     /// <summary>
@@ -300,8 +290,6 @@ namespace Android.App
 
         public void SetCancelable(bool flag) => Cancelable = flag;
 
-        public void SetCanceledOnTouchOutside(bool cancel) { }
-
         public virtual void SetContentView(View view)
         {
             Window.Content.RemoveAllViews();
@@ -309,15 +297,7 @@ namespace Android.App
                 Window.Content.AddView(view);
         }
 
-        public void SetContentView(int layoutResID)
-        {
-            Window.Content.RemoveAllViews();
-            LayoutInflater.From(Context).Inflate(layoutResID, Window.Content, true);
-        }
-
         public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
-
-        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public virtual void Show() => Phone.RunOrPost(() =>
         {
@@ -353,27 +333,16 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        None = 0,
-        Min = 1,
-        Low = 2,
-        Default = 3,
-        High = 4,
         Max = 5
     }
 
     public enum NotificationPriority
     {
-        Min = -2,
-        Low = -1,
-        Default = 0,
-        High = 1,
         Max = 2
     }
 
     public enum NotificationVisibility
     {
-        Secret = -1,
-        Private = 0,
         Public = 1
     }
 
@@ -383,23 +352,13 @@ namespace Android.App
     public sealed class NotificationManager : Java.Lang.Object
     {
         internal static readonly NotificationManager Current = new();
-        private readonly Dictionary<string, NotificationChannel> channels = new();
 
         private NotificationManager() { }
 
         public static NotificationManager FromContext(Context context) => Current;
 
-        public IList<NotificationChannel> NotificationChannels
-        {
-            get { lock (channels) return channels.Values.ToList(); }
-        }
-
-        public bool AreNotificationsEnabled() => true;
-
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (channels)
-                channels[channel.Id] = channel;
         }
 
         public void Notify(int id, Notification notification) => Phone.PostNotification(id, notification);
@@ -458,11 +417,8 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         Mutable = 0x02000000,
-        Immutable = 0x04000000,
         UpdateCurrent = 0x08000000,
-        CancelCurrent = 0x10000000,
-        NoCreate = 0x20000000,
-        OneShot = 0x40000000
+        CancelCurrent = 0x10000000
     }
 
     /// <summary>
@@ -529,11 +485,8 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Name { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
-        public bool Exported { get; set; }
-        public bool NoHistory { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
     }
@@ -541,17 +494,12 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = false)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Name { get; set; }
-        public string Theme { get; set; }
         public bool LargeHeap { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-        public bool Enabled { get; set; }
         public bool Exported { get; set; }
     }
 
@@ -561,7 +509,5 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) => Actions = actions;
 
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public int Priority { get; set; }
     }
 }

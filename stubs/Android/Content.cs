@@ -31,8 +31,6 @@ namespace Android.Content
 
         public virtual string PackageName => Phone.PackageName;
 
-        public virtual Context ApplicationContext => (Context)Phone.Application ?? this;
-
         /// <summary>
         /// The files folder inside the phone's data folder.
         /// </summary>
@@ -52,13 +50,6 @@ namespace Android.Content
         /// The activity manager creates the activity the intent names on the main thread.
         /// </summary>
         public virtual void StartActivity(Intent intent) => ActivityManager.Start(intent);
-
-        /// <summary>
-        /// Explicit broadcasts only: the receiver class the intent names gets it on the main thread.
-        /// </summary>
-        public virtual void SendBroadcast(Intent intent) => ActivityManager.Broadcast(intent);
-
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(attrs.Length);
     }
@@ -99,10 +90,6 @@ namespace Android.Content
         private Bundle extras = new();
         private readonly List<string> categories = new();
 
-        public Intent() { }
-
-        public Intent(string action) => Action = action;
-
         public Intent(Context packageContext, Type type) => ComponentType = type;
 
         public Intent(Intent original)
@@ -122,10 +109,6 @@ namespace Android.Content
         public string Action { get; set; }
 
         public ActivityFlags Flags { get; set; }
-
-        public ICollection<string> Categories => categories;
-
-        public Bundle Extras => extras.Values.Count == 0 ? null : extras;
 
         public Intent SetAction(string action)
         {
@@ -164,15 +147,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtras(Bundle bundle)
-        {
-            foreach (var pair in bundle.Values)
-                extras.Values[pair.Key] = pair.Value;
-            return this;
-        }
-
-        public bool HasExtra(string name) => extras.ContainsKey(name);
-
         public void RemoveExtra(string name) => extras.Remove(name);
 
         public string GetStringExtra(string name) => extras.GetString(name);
@@ -191,8 +165,6 @@ namespace Android.Content
     {
         protected BroadcastReceiver() { }
 
-        protected BroadcastReceiver(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public abstract void OnReceive(Context context, Intent intent);
     }
 
@@ -200,14 +172,10 @@ namespace Android.Content
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public string Name { get; set; }
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 
     public interface IDialogInterface
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public interface IDialogInterfaceOnClickListener
@@ -217,7 +185,6 @@ namespace Android.Content
 
     public enum DialogButtonType
     {
-        Neutral = -3,
         Negative = -2,
         Positive = -1
     }
@@ -231,22 +198,14 @@ namespace Android.Content
 
     public interface ISharedPreferences
     {
-        bool Contains(string key);
         bool GetBoolean(string key, bool defValue);
-        int GetInt(string key, int defValue);
-        string GetString(string key, string defValue);
         ISharedPreferencesEditor Edit();
     }
 
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         void Apply();
-        bool Commit();
     }
 
     /// <summary>
@@ -255,8 +214,6 @@ namespace Android.Content
     public sealed class ClipboardManager : Java.Lang.Object
     {
         internal ClipboardManager() { }
-
-        public bool HasPrimaryClip => Phone.ClipboardText != null;
 
         public ClipData PrimaryClip
         {
@@ -296,7 +253,7 @@ namespace Android.Content
 namespace Android.Content.Res
 {
     /// <summary>
-    /// Screen metrics from the phone; dimensions, strings and names from the app's resource table.
+    /// Screen metrics from the phone; dimensions and strings from the app's resource table.
     /// </summary>
     public class Resources : Java.Lang.Object
     {
@@ -313,17 +270,11 @@ namespace Android.Content.Res
             HeightPixels = Phone.ScreenHeight
         };
 
-        public float GetDimension(int id) => ResourceTable.Dimension(id);
-
         public int GetDimensionPixelSize(int id)
         {
             var value = ResourceTable.Dimension(id);
             return value == 0 ? 0 : Math.Max(1, (int)(value + 0.5f));
         }
-
-        public string GetString(int id) => ResourceTable.Value("string", id);
-
-        public string GetResourceEntryName(int id) => ResourceTable.Name(id) ?? throw new NotFoundException($"Resource ID #0x{id:x}");
 
         public sealed class Theme : Java.Lang.Object { }
 
@@ -352,8 +303,6 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
@@ -361,15 +310,12 @@ namespace Android.Content.PM
     {
         Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
+        SingleTask = 2
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
-        MetaData = 128
     }
 
     public class PackageManager : Java.Lang.Object

@@ -9,8 +9,6 @@ namespace Firebase.Messaging
     {
         public FirebaseMessagingService() { }
 
-        protected FirebaseMessagingService(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public virtual void OnMessageReceived(RemoteMessage message) { }
 
         public virtual void OnNewToken(string token) { }
@@ -18,34 +16,16 @@ namespace Firebase.Messaging
 
     public class RemoteMessage : Java.Lang.Object
     {
-        private readonly Notification notification;
-
-        public RemoteMessage(IDictionary<string, string> data, string from = null, string messageId = null, string title = null, string body = null)
+        public RemoteMessage(IDictionary<string, string> data, string from = null, string messageId = null)
         {
             Data = data ?? new Dictionary<string, string>();
             From = from;
             MessageId = messageId ?? Guid.NewGuid().ToString("N");
-            if (title != null || body != null)
-                notification = new Notification(title, body);
         }
 
         public IDictionary<string, string> Data { get; }
         public string From { get; }
         public string MessageId { get; }
-
-        public Notification GetNotification() => notification;
-
-        public class Notification : Java.Lang.Object
-        {
-            internal Notification(string title, string body)
-            {
-                Title = title;
-                Body = body;
-            }
-
-            public string Title { get; }
-            public string Body { get; }
-        }
     }
 }
 

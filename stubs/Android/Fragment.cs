@@ -37,8 +37,6 @@ namespace AndroidX.Fragment.App
         public Resources Resources => (Context ?? Android.App.Application.Context).Resources;
         public View View { get; private set; }
         public string Tag { get; internal set; }
-        public int Id => ContainerId;
-        public Bundle Arguments { get; set; }
         public bool IsHidden { get; internal set; }
         public bool IsAdded => FragmentManager != null && !Removing && State > FragmentState.Initializing;
         public bool IsResumed => State == FragmentState.Resumed;
@@ -54,8 +52,6 @@ namespace AndroidX.Fragment.App
                     Activity?.InvalidateOptionsMenu();
             }
         }
-
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -143,16 +139,6 @@ namespace AndroidX.Fragment.App
                 OnDetach();
             }
         }
-
-        internal void SetHidden(bool hidden)
-        {
-            if (IsHidden == hidden)
-                return;
-            IsHidden = hidden;
-            if (View != null)
-                View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
-            OnHiddenChanged(hidden);
-        }
     }
 
     /// <summary>
@@ -167,21 +153,9 @@ namespace AndroidX.Fragment.App
 
         public DialogFragment() { }
 
-        protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public Dialog Dialog { get; private set; }
 
         public bool ShowsDialog { get; set; } = true;
-
-        public bool Cancelable
-        {
-            get => cancelable;
-            set
-            {
-                cancelable = value;
-                Dialog?.SetCancelable(value);
-            }
-        }
 
         public virtual void Show(FragmentManager manager, string tag)
         {
@@ -250,8 +224,6 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity() { }
 
-        protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public FragmentManager SupportFragmentManager => fragmentManager ??= new FragmentManager(this);
 
         public override void OnBackPressed()
@@ -309,23 +281,9 @@ namespace AndroidX.Fragment.App
         public Fragment FindFragmentByTag(string tag)
             => added.LastOrDefault(f => f.Tag == tag) ?? backStack.SelectMany(t => t.Fragments).LastOrDefault(f => f.Tag == tag && f.FragmentManager == this);
 
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.ContainerId == id);
-
-        public void PopBackStack() => Enqueue(() => Pop());
-
         public void PopBackStack(string name, int flags) => Enqueue(() => Pop(name, flags));
 
         public IBackStackEntry GetBackStackEntryAt(int index) => backStack[index];
-
-        /// <summary>
-        /// Pops down to the entry with the name, and that entry too with PopBackStackInclusive; a null name
-        /// pops the top entry, or all of them with PopBackStackInclusive.
-        /// </summary>
-        public bool PopBackStackImmediate(string name, int flags)
-        {
-            ExecutePendingTransactions();
-            return Phone.RunOnMainThread(() => Pop(name, flags));
-        }
 
         public bool PopBackStackImmediate()
         {
@@ -440,7 +398,7 @@ namespace AndroidX.Fragment.App
     /// </summary>
     public class FragmentTransaction : Java.Lang.Object, FragmentManager.IBackStackEntry
     {
-        private enum Kind { Add, Replace, Remove, Show, Hide }
+        private enum Kind { Add, Replace, Remove }
 
         private sealed record Op(Kind Kind, Fragment Fragment, int ContainerId, string Tag)
         {
@@ -457,19 +415,9 @@ namespace AndroidX.Fragment.App
 
         public FragmentTransaction Add(Fragment fragment, string tag) => Push(Kind.Add, fragment, 0, tag);
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Push(Kind.Add, fragment, containerViewId, null);
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Push(Kind.Add, fragment, containerViewId, tag);
-
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Push(Kind.Replace, fragment, containerViewId, null);
-
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Push(Kind.Replace, fragment, containerViewId, tag);
 
         public FragmentTransaction Remove(Fragment fragment) => Push(Kind.Remove, fragment, 0, null);
-
-        public FragmentTransaction Show(Fragment fragment) => Push(Kind.Show, fragment, 0, null);
-
-        public FragmentTransaction Hide(Fragment fragment) => Push(Kind.Hide, fragment, 0, null);
 
         public string Name { get; private set; }
 
@@ -480,16 +428,6 @@ namespace AndroidX.Fragment.App
             return this;
         }
 
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
-
-        public FragmentTransaction SetTransition(int transit) => this;
-
-        public FragmentTransaction SetTransitionStyle(int styleRes) => this;
-
-        public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
-
         public int Commit()
         {
             manager.Enqueue(Run);
@@ -497,10 +435,6 @@ namespace AndroidX.Fragment.App
         }
 
         public int CommitAllowingStateLoss() => Commit();
-
-        public void CommitNow() => Phone.RunOnMainThread(Run);
-
-        public void CommitNowAllowingStateLoss() => CommitNow();
 
         private FragmentTransaction Push(Kind kind, Fragment fragment, int containerId, string tag)
         {
@@ -530,12 +464,6 @@ namespace AndroidX.Fragment.App
                     case Kind.Remove:
                         manager.RemoveFragment(op.Fragment, addToBackStack);
                         break;
-                    case Kind.Show:
-                        op.Fragment.SetHidden(false);
-                        break;
-                    case Kind.Hide:
-                        op.Fragment.SetHidden(true);
-                        break;
                 }
             }
             manager.Committed(this, addToBackStack);
@@ -558,12 +486,6 @@ namespace AndroidX.Fragment.App
                         break;
                     case Kind.Remove:
                         manager.AddFragment(op.Fragment, op.Fragment.ContainerId, op.Fragment.Tag);
-                        break;
-                    case Kind.Show:
-                        op.Fragment.SetHidden(true);
-                        break;
-                    case Kind.Hide:
-                        op.Fragment.SetHidden(false);
                         break;
                 }
             }

@@ -10,27 +10,13 @@ namespace Android.Graphics
 
         public Color(int argb) => this.argb = argb;
 
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
-
         public Color(int r, int g, int b, int a) => argb = (a & 0xFF) << 24 | (r & 0xFF) << 16 | (g & 0xFF) << 8 | (b & 0xFF);
 
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
-
-        public static Color Transparent => new(0);
-        public static Color Black => new(unchecked((int)0xFF000000));
         public static Color White => new(unchecked((int)0xFFFFFFFF));
         public static Color Red => new(unchecked((int)0xFFFF0000));
-        public static Color Gray => new(unchecked((int)0xFF888888));
         public static Color LightGray => new(unchecked((int)0xFFD3D3D3));
 
         public static Color Argb(int alpha, int red, int green, int blue) => new(red, green, blue, alpha);
-
-        public static Color Rgb(int red, int green, int blue) => new(red, green, blue);
-
-        public int ToArgb() => argb;
 
         public static implicit operator int(Color color) => color.argb;
 
@@ -48,13 +34,10 @@ namespace Android.Graphics
 
         public void SetStyle(Style style) => this.style = style;
 
-        public Style GetStyle() => style;
-
         public sealed class Style : Java.Lang.Object
         {
             public static readonly Style Fill = new("FILL");
             public static readonly Style Stroke = new("STROKE");
-            public static readonly Style FillAndStroke = new("FILL_AND_STROKE");
 
             private readonly string name;
 
@@ -69,13 +52,10 @@ namespace Android.Graphics
     /// </summary>
     public sealed class Bitmap : Java.Lang.Object
     {
-        private readonly Config config;
-
         private Bitmap(int width, int height, Config config)
         {
             Width = width;
             Height = height;
-            this.config = config;
         }
 
         public int Width { get; }
@@ -84,14 +64,11 @@ namespace Android.Graphics
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new(width, height, config);
 
-        public Config GetConfig() => config;
-
         public void Recycle() => IsRecycled = true;
 
         public sealed class Config : Java.Lang.Object
         {
             public static readonly Config Argb8888 = new();
-            public static readonly Config Rgb565 = new();
         }
     }
 
@@ -110,7 +87,6 @@ namespace Android.Graphics
 
         public Bitmap Bitmap { get; }
         public int Width => Bitmap?.Width ?? 0;
-        public int Height => Bitmap?.Height ?? 0;
 
         public IReadOnlyList<Operation> Operations
         {
@@ -185,8 +161,6 @@ namespace Android.Graphics
 
         public Rect() { }
 
-        public Rect(int left, int top, int right, int bottom) => Set(left, top, right, bottom);
-
         public void Set(int left, int top, int right, int bottom)
         {
             Left = left;
@@ -195,18 +169,12 @@ namespace Android.Graphics
             Bottom = bottom;
         }
 
-        public int Width() => Right - Left;
-
         public int Height() => Bottom - Top;
-
-        public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
     }
 
     public class RectF : Java.Lang.Object
     {
         public float Left, Top, Right, Bottom;
-
-        public RectF() { }
 
         public RectF(float left, float top, float right, float bottom)
         {
@@ -278,8 +246,6 @@ namespace Android.Text
 
         public sealed class Alignment : Java.Lang.Object
         {
-            public static readonly Alignment AlignNormal = new();
-            public static readonly Alignment AlignOpposite = new();
             public static readonly Alignment AlignCenter = new();
         }
     }
@@ -314,10 +280,7 @@ namespace Android.Text
     [Flags]
     public enum SpanTypes
     {
-        InclusiveExclusive = 17,
-        InclusiveInclusive = 18,
-        ExclusiveExclusive = 33,
-        ExclusiveInclusive = 34
+        ExclusiveExclusive = 33
     }
 
     public class SpannableStringBuilder : Java.Lang.Object, ISpanned

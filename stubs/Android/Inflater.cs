@@ -223,14 +223,6 @@ namespace Android.StandIn
 
         public XmlAttributeSet(XElement element) => attributes = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToArray();
 
-        public int AttributeCount => attributes.Length;
-
-        public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-
-        public string GetAttributeNamespace(int index) => attributes[index].Name.NamespaceName;
-
-        public string GetAttributeValue(int index) => attributes[index].Value;
-
         public string GetAttributeValue(string namespaceUri, string name)
             => attributes.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value;
     }

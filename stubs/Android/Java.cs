@@ -12,8 +12,6 @@ namespace Java.Lang
 
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
 
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
             Dispose(true);
@@ -25,7 +23,6 @@ namespace Java.Lang
 
     public interface ICharSequence
     {
-        int Length();
     }
 
     public sealed class String : Object, ICharSequence
@@ -33,8 +30,6 @@ namespace Java.Lang
         private readonly string value;
 
         public String(string value) => this.value = value ?? "";
-
-        public int Length() => value.Length;
 
         public override string ToString() => value;
     }
@@ -51,10 +46,6 @@ namespace Java.IO
 
         public string AbsolutePath { get; }
 
-        public string Path => AbsolutePath;
-
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || Directory.Exists(AbsolutePath);
-
         public bool Mkdirs() => Directory.CreateDirectory(AbsolutePath).Exists;
     }
 }
@@ -63,7 +54,6 @@ namespace Java.Interop
 {
     public static class JavaObjectExtensions
     {
-        public static TResult JavaCast<TResult>(this Java.Lang.Object instance) where TResult : class => instance as TResult;
     }
 }
 
@@ -210,12 +200,6 @@ namespace Java.Security
         {
             lock (entries)
                 return entries.ContainsKey(alias);
-        }
-
-        public int Size()
-        {
-            lock (entries)
-                return entries.Count;
         }
     }
 }

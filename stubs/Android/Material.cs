@@ -13,9 +13,7 @@ namespace Google.Android.Material.FloatingActionButton
 {
     public class FloatingActionButton : ImageButton
     {
-        public FloatingActionButton(Context context) : base(context) { }
         public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public FloatingActionButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected FloatingActionButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public void Show() => Visibility = ViewStates.Visible;
@@ -51,7 +49,6 @@ namespace Google.Android.Material.Snackbar
         public View Anchor { get; }
         public string Text { get; }
         public int Duration { get; }
-        public string ActionText => actionButton?.Text;
         public View View => layout;
         public DateTime? ShownAt { get; private set; }
         public bool IsDismissed { get; private set; }
@@ -116,8 +113,6 @@ namespace Google.Android.Material.BottomSheet
     {
         public BottomSheetDialogFragment() { }
 
-        protected BottomSheetDialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public override Dialog OnCreateDialog(global::Android.OS.Bundle savedInstanceState) => new BottomSheetDialog(Context);
     }
 }
@@ -127,8 +122,6 @@ namespace Google.Android.Material.TextField
     public class TextInputEditText : AppCompatEditText
     {
         public TextInputEditText(Context context) : base(context) { }
-        public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextInputEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected TextInputEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }

@@ -20,10 +20,6 @@ namespace Android.OS
                     Values[pair.Key] = pair.Value;
         }
 
-        public ICollection<string> KeySet() => Values.Keys.ToList();
-
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
         public void PutString(string key, string value) => Values[key] = value;
 
         public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
@@ -37,22 +33,12 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        O = 26,
-        OMr1 = 27,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
-        SV2 = 32,
-        Tiramisu = 33,
-        UpsideDownCake = 34
+        O = 26
     }
 
     public static class Build
     {
         public static string Model => "Stand-in Phone";
-
-        public static string Manufacturer => "Pridavex";
 
         public static class VERSION
         {
@@ -69,12 +55,8 @@ namespace Android.OS
     [Flags]
     public enum WakeLockFlags
     {
-        Partial = 1,
-        ScreenDim = 6,
         ScreenBright = 10,
-        Full = 26,
-        AcquireCausesWakeup = 0x10000000,
-        OnAfterRelease = 0x20000000
+        AcquireCausesWakeup = 0x10000000
     }
 
     /// <summary>
@@ -83,8 +65,6 @@ namespace Android.OS
     public sealed class PowerManager : Java.Lang.Object
     {
         internal PowerManager() { }
-
-        public bool IsInteractive => true;
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(tag);
 
@@ -96,11 +76,7 @@ namespace Android.OS
 
             public bool IsHeld { get; private set; }
 
-            public void Acquire() => IsHeld = true;
-
             public void Acquire(long timeout) => IsHeld = true;
-
-            public void Release() => IsHeld = false;
         }
     }
 }
@@ -109,9 +85,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     /// <summary>
@@ -123,8 +97,6 @@ namespace Android.Runtime
         public RegisterAttribute(string name) => Name = name;
 
         public string Name { get; }
-
-        public bool DoNotGenerateAcw { get; set; }
     }
 }
 
@@ -135,11 +107,6 @@ namespace Android.Util
     /// </summary>
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeNamespace(int index);
-        string GetAttributeValue(int index);
-
         /// <summary>
         /// A null namespace matches the name in any namespace.
         /// </summary>
@@ -148,12 +115,8 @@ namespace Android.Util
 
     public enum ComplexUnitType
     {
-        Px = 0,
         Dip = 1,
-        Sp = 2,
-        Pt = 3,
-        In = 4,
-        Mm = 5
+        Sp = 2
     }
 
     public class DisplayMetrics : Java.Lang.Object
@@ -219,7 +182,6 @@ namespace Android.Locations
         public string Provider { get; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public long Time { get; set; }
         public bool HasAltitude { get; private set; }
         public bool HasAccuracy { get; private set; }
 

@@ -17,8 +17,6 @@ namespace AndroidX.RecyclerView.Widget
         private Adapter adapter;
         private LayoutManager layoutManager;
 
-        public RecyclerView(Context context) : this(context, null) { }
-
         public RecyclerView(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
 
         public RecyclerView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) => observer = new RowObserver(this);
@@ -44,30 +42,17 @@ namespace AndroidX.RecyclerView.Widget
             Rebuild();
         }
 
-        public LayoutManager GetLayoutManager() => layoutManager;
-
         public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
 
         public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
 
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
 
-        public void RemoveOnScrollListener(OnScrollListener listener) => scrollListeners.Remove(listener);
-
         public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count ? holders[position] : null;
 
         public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
 
         internal int PositionOf(ViewHolder holder) => holders.IndexOf(holder);
-
-        /// <summary>
-        /// Reports the scroll to the scroll listeners; rows do not move.
-        /// </summary>
-        public override void ScrollBy(int x, int y)
-        {
-            foreach (var listener in scrollListeners.ToList())
-                listener.OnScrolled(this, x, y);
-        }
 
         public override bool OnTouchEvent(MotionEvent e) => true;
 
@@ -198,10 +183,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public int AdapterPosition => Owner?.PositionOf(this) ?? -1;
 
-            public int LayoutPosition => AdapterPosition;
-
-            public int BindingAdapterPosition => AdapterPosition;
-
             public int ItemViewType { get; internal set; }
         }
 
@@ -211,8 +192,6 @@ namespace AndroidX.RecyclerView.Widget
 
             protected Adapter() { }
 
-            protected Adapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
             public abstract int ItemCount { get; }
 
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
@@ -220,8 +199,6 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
             public virtual int GetItemViewType(int position) => 0;
-
-            public virtual long GetItemId(int position) => -1;
 
             public virtual void OnViewAttachedToWindow(Java.Lang.Object holder) { }
 
@@ -242,9 +219,7 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyDataSetChanged() => Notify(o => o.OnChanged());
             public void NotifyItemChanged(int position) => Notify(o => o.OnItemRangeChanged(position, 1));
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Notify(o => o.OnItemRangeChanged(positionStart, itemCount));
-            public void NotifyItemInserted(int position) => Notify(o => o.OnItemRangeInserted(position, 1));
             public void NotifyItemRangeInserted(int positionStart, int itemCount) => Notify(o => o.OnItemRangeInserted(positionStart, itemCount));
-            public void NotifyItemRemoved(int position) => Notify(o => o.OnItemRangeRemoved(position, 1));
             public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Notify(o => o.OnItemRangeRemoved(positionStart, itemCount));
             public void NotifyItemMoved(int fromPosition, int toPosition) => Notify(o => o.OnItemRangeMoved(fromPosition, toPosition, 1));
 
@@ -274,14 +249,11 @@ namespace AndroidX.RecyclerView.Widget
         public abstract class OnScrollListener : Java.Lang.Object
         {
             public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
         }
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
@@ -293,9 +265,6 @@ namespace AndroidX.RecyclerView.Widget
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
-        public const int Vertical = 1;
-
         public DividerItemDecoration(Context context, int orientation) => Orientation = orientation;
 
         public int Orientation { get; }
@@ -317,9 +286,7 @@ namespace AndroidX.RecyclerView.Widget
         public const int Up = 1;
         public const int Down = 2;
         public const int Left = 4;
-        public const int Right = 8;
         public const int Start = 16;
-        public const int End = 32;
         public const int ActionStateIdle = 0;
         public const int ActionStateSwipe = 1;
         public const int ActionStateDrag = 2;
@@ -473,10 +440,6 @@ namespace AndroidX.RecyclerView.Widget
                 this.swipeDirs = swipeDirs;
             }
 
-            public void SetDefaultDragDirs(int defaultDragDirs) => dragDirs = defaultDragDirs;
-
-            public void SetDefaultSwipeDirs(int defaultSwipeDirs) => swipeDirs = defaultSwipeDirs;
-
             public virtual int GetDragDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => dragDirs;
 
             public virtual int GetSwipeDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => swipeDirs;
@@ -491,33 +454,19 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 {
     public class SwipeRefreshLayout : ViewGroup
     {
-        private IOnRefreshListener listener;
-
-        public SwipeRefreshLayout(Context context) : base(context) { }
-
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        protected SwipeRefreshLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public bool Refreshing { get; set; }
 
         public event EventHandler Refresh;
 
-        public void SetOnRefreshListener(IOnRefreshListener l) => listener = l;
-
         /// <summary>
-        /// What a pull-down does: the spinner shows and the refresh listeners run.
+        /// What a pull-down does: the spinner shows and the Refresh handlers run.
         /// </summary>
         internal void Pull()
         {
             Refreshing = true;
-            listener?.OnRefresh();
             Refresh?.Invoke(this, EventArgs.Empty);
-        }
-
-        public interface IOnRefreshListener
-        {
-            void OnRefresh();
         }
     }
 }

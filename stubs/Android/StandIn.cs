@@ -237,11 +237,6 @@ namespace Android.StandIn
         });
 
         /// <summary>
-        /// The toolbar's up arrow: selects the android:id/home menu item.
-        /// </summary>
-        public static void PressUp() => SelectMenuItem(new MenuItemImpl(Android.Resource.Id.Home, "Up"));
-
-        /// <summary>
         /// The top activity's options menu as last built (its visible items are what the toolbar shows).
         /// </summary>
         public static IMenu OptionsMenu => TopActivity?.OptionsMenu;
@@ -325,11 +320,6 @@ namespace Android.StandIn
         }, -1);
 
         /// <summary>
-        /// Scrolls a list by dy pixels (positive: towards the end); its scroll listeners hear it.
-        /// </summary>
-        public static void Scroll(RecyclerView list, int dy) => Input(() => list.ScrollBy(0, dy));
-
-        /// <summary>
         /// Pulls a swipe-refresh layout down.
         /// </summary>
         public static void Refresh(SwipeRefreshLayout layout) => Input(layout.Pull);
@@ -374,7 +364,7 @@ namespace Android.StandIn
         }
 
         /// <summary>
-        /// Every toast shown since start or Reset; see Toast.IsShowing.
+        /// Every toast shown since start or Reset.
         /// </summary>
         public static IReadOnlyList<Toast> Toasts
         {
@@ -460,8 +450,8 @@ namespace Android.StandIn
         /// Firebase delivers a message: a new instance of the app's FirebaseMessagingService gets
         /// OnMessageReceived on a background thread; returns when it has returned.
         /// </summary>
-        public static void DeliverPush(IDictionary<string, string> data, string from = null, string title = null, string body = null)
-            => RunService(s => s.OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(data), from, null, title, body)));
+        public static void DeliverPush(IDictionary<string, string> data, string from = null)
+            => RunService(s => s.OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(data), from)));
 
         /// <summary>
         /// Firebase reports a new registration token to the app's messaging service.
@@ -940,7 +930,6 @@ namespace Android.StandIn
         private readonly string path;
         private readonly Dictionary<string, object> values = new();
         private readonly Dictionary<string, object> edits = new();
-        private bool clear;
 
         private SharedPreferencesFile(string path)
         {
@@ -954,7 +943,6 @@ namespace Android.StandIn
                 values[name] = e.Name.LocalName switch
                 {
                     "boolean" => bool.Parse(raw),
-                    "int" => int.Parse(raw),
                     _ => e.Value
                 };
             }
@@ -977,17 +965,7 @@ namespace Android.StandIn
                 Open.Clear();
         }
 
-        public bool Contains(string key)
-        {
-            lock (values)
-                return values.ContainsKey(key);
-        }
-
         public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-
-        public int GetInt(string key, int defValue) => Read(key, defValue);
-
-        public string GetString(string key, string defValue) => Read(key, defValue);
 
         private T Read<T>(string key, T defValue)
         {
@@ -998,19 +976,6 @@ namespace Android.StandIn
         public ISharedPreferencesEditor Edit() => this;
 
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-
-        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-
-        public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-
-        public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-        public ISharedPreferencesEditor Clear()
-        {
-            lock (values)
-                clear = true;
-            return this;
-        }
 
         private ISharedPreferencesEditor Put(string key, object value)
         {
@@ -1025,19 +990,12 @@ namespace Android.StandIn
         {
             lock (values)
             {
-                if (clear)
-                    values.Clear();
-                clear = false;
                 foreach (var (key, value) in edits)
-                    if (value == null)
-                        values.Remove(key);
-                    else
-                        values[key] = value;
+                    values[key] = value;
                 edits.Clear();
                 var root = new System.Xml.Linq.XElement("map", values.Select(v => v.Value switch
                 {
                     bool b => new System.Xml.Linq.XElement("boolean", new System.Xml.Linq.XAttribute("name", v.Key), new System.Xml.Linq.XAttribute("value", b ? "true" : "false")),
-                    int i => new System.Xml.Linq.XElement("int", new System.Xml.Linq.XAttribute("name", v.Key), new System.Xml.Linq.XAttribute("value", i)),
                     _ => new System.Xml.Linq.XElement("string", new System.Xml.Linq.XAttribute("name", v.Key), v.Value)
                 }));
                 Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -15,9 +15,6 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
-        protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public enum Orientation
@@ -30,9 +27,6 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
-        protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Orientation Orientation { get; set; }
 
@@ -64,8 +58,6 @@ namespace Android.Widget
 
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         /// <summary>
@@ -112,31 +104,24 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class CheckedTextView : TextView
     {
-        public CheckedTextView(Context context) : base(context) { }
         public CheckedTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected CheckedTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class Button : TextView
     {
         public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class CompoundButton : Button
     {
-        public CompoundButton(Context context) : base(context) { }
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public bool Checked { get; set; }
 
@@ -144,38 +129,28 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked;
-
             public bool IsChecked { get; }
         }
     }
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected CheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class Switch : CompoundButton
     {
-        public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected RadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context context) : base(context) { }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int CheckedRadioButtonId { get; private set; } = NoId;
 
@@ -185,8 +160,6 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(int checkedId) => CheckedId = checkedId;
-
             public int CheckedId { get; }
         }
     }
@@ -196,7 +169,6 @@ namespace Android.Widget
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Drawable Drawable { get; private set; }
@@ -208,8 +180,6 @@ namespace Android.Widget
 
         public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Context?.Resources, bm);
 
-        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
-
         public void SetImageResource(int resId) => Drawable = resId == 0 ? null : new Drawable { ResourceId = resId };
     }
 
@@ -217,16 +187,13 @@ namespace Android.Widget
     {
         public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected ImageButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int Progress { get; set; }
@@ -236,32 +203,18 @@ namespace Android.Widget
 
     public class SeekBar : ProgressBar
     {
-        public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
-            {
-                SeekBar = seekBar;
-                Progress = progress;
-                FromUser = fromUser;
-            }
-
-            public SeekBar SeekBar { get; }
-            public int Progress { get; }
-            public bool FromUser { get; }
         }
     }
 
     public class RatingBar : ProgressBar
     {
-        public RatingBar(Context context) : base(context) { }
         public RatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected RatingBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public float Rating { get; set; }
 
@@ -269,16 +222,6 @@ namespace Android.Widget
 
         public class RatingBarChangeEventArgs : EventArgs
         {
-            public RatingBarChangeEventArgs(RatingBar ratingBar, float rating, bool fromUser)
-            {
-                RatingBar = ratingBar;
-                Rating = rating;
-                FromUser = fromUser;
-            }
-
-            public RatingBar RatingBar { get; }
-            public float Rating { get; }
-            public bool FromUser { get; }
         }
     }
 
@@ -329,7 +272,7 @@ namespace Android.Widget
     }
 
     /// <summary>
-    /// A shown toast stays in Phone.Toasts; it is showing for 2 s (Short) or 3.5 s (Long).
+    /// A shown toast stays in Phone.Toasts.
     /// </summary>
     public class Toast : Java.Lang.Object
     {
@@ -337,27 +280,17 @@ namespace Android.Widget
         {
             Context = context;
             Text = text;
-            Duration = duration;
         }
 
         public Context Context { get; }
         public string Text { get; }
-        public ToastLength Duration { get; }
-        public DateTime? ShownAt { get; private set; }
-        public bool IsCancelled { get; private set; }
-
-        public bool IsShowing => ShownAt != null && !IsCancelled
-            && DateTime.UtcNow < ShownAt.Value.AddMilliseconds(Duration == ToastLength.Long ? 3500 : 2000);
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new(context, text, duration);
 
         public void Show()
         {
-            ShownAt = DateTime.UtcNow;
             Phone.AddWindow(this);
         }
-
-        public void Cancel() => IsCancelled = true;
 
         public override string ToString() => Text;
     }

@@ -211,7 +211,7 @@ namespace Pridavex.Device
             if (!string.IsNullOrEmpty(message))
                 data["message"] = message;
 
-            Phone.DeliverPush(data, body: message);
+            Phone.DeliverPush(data);
             return Settled("delivered");
         }
 

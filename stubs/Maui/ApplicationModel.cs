@@ -5,11 +5,7 @@ namespace Microsoft.Maui.ApplicationModel
     public enum PermissionStatus
     {
         Unknown,
-        Denied,
-        Disabled,
-        Granted,
-        Restricted,
-        Limited
+        Granted
     }
 
     public static class Permissions

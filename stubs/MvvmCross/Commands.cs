@@ -5,20 +5,15 @@ namespace MvvmCross.Commands
 {
     public interface IMvxCommand : ICommand
     {
-        void RaiseCanExecuteChanged();
-        void Execute();
-        bool CanExecute();
     }
 
     public interface IMvxCommand<T> : IMvxCommand
     {
-        void Execute(T parameter);
         bool CanExecute(T parameter);
     }
 
     public interface IMvxAsyncCommand : IMvxCommand
     {
-        Task ExecuteAsync(object parameter = null);
     }
 
     public interface IMvxAsyncCommand<T> : IMvxCommand<T>
@@ -29,8 +24,6 @@ namespace MvvmCross.Commands
     public abstract class MvxCommandBase
     {
         public event EventHandler CanExecuteChanged;
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class MvxCommand : MvxCommandBase, IMvxCommand
@@ -70,13 +63,9 @@ namespace MvvmCross.Commands
 
         public bool CanExecute(object parameter) => CanExecute((T)parameter);
 
-        public bool CanExecute() => CanExecute(default(T));
-
         public bool CanExecute(T parameter) => canExecute?.Invoke(parameter) ?? true;
 
         public void Execute(object parameter) => Execute((T)parameter);
-
-        public void Execute() => Execute(default(T));
 
         public void Execute(T parameter)
         {
@@ -138,8 +127,6 @@ namespace MvvmCross.Commands
 
         public void Execute(object parameter) => _ = ExecuteAsync(parameter);
 
-        public void Execute() => _ = ExecuteAsync();
-
         public Task ExecuteAsync(object parameter = null) => CanExecute() ? Run(execute) : Task.CompletedTask;
     }
 
@@ -157,15 +144,9 @@ namespace MvvmCross.Commands
 
         public bool CanExecute(object parameter) => CanExecute((T)parameter);
 
-        public bool CanExecute() => CanExecute(default(T));
-
         public bool CanExecute(T parameter) => canExecute?.Invoke(parameter) ?? true;
 
         public void Execute(object parameter) => _ = ExecuteAsync((T)parameter);
-
-        public void Execute() => _ = ExecuteAsync(default(T));
-
-        public void Execute(T parameter) => _ = ExecuteAsync(parameter);
 
         public Task ExecuteAsync(T parameter) => CanExecute(parameter) ? Run(() => execute(parameter)) : Task.CompletedTask;
     }

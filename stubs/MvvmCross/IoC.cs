@@ -15,12 +15,9 @@ namespace MvvmCross.IoC
     public interface IMvxIoCProvider
     {
         T Resolve<T>() where T : class;
-        object Resolve(Type type);
         bool TryResolve<T>(out T resolved) where T : class;
-        bool TryResolve(Type type, out object resolved);
         bool CanResolve<T>() where T : class;
         void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
-        void RegisterType(Type from, Type to);
         void RegisterSingleton<TInterface>(TInterface o) where TInterface : class;
         void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class;
         T IoCConstruct<T>() where T : class;

@@ -56,8 +56,6 @@ namespace MvvmCross.ViewModels
         void ViewDisappearing();
         void ViewDisappeared();
         void ViewDestroy(bool viewFinishing = true);
-        void SaveState(IMvxBundle state);
-        void ReloadState(IMvxBundle state);
     }
 
     public interface IMvxViewModel<in TParameter> : IMvxViewModel
@@ -97,10 +95,6 @@ namespace MvvmCross.ViewModels
         {
         }
 
-        public void SaveState(IMvxBundle state) => SaveStateToBundle(state);
-
-        public void ReloadState(IMvxBundle state) => ReloadFromBundle(state);
-
         protected virtual void SaveStateToBundle(IMvxBundle bundle)
         {
         }
@@ -118,11 +112,6 @@ namespace MvvmCross.ViewModels
     public interface IMvxBundle
     {
         IDictionary<string, string> Data { get; }
-    }
-
-    public class MvxBundle : IMvxBundle
-    {
-        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
     }
 
     public class MvxObservableCollection<T> : ObservableCollection<T>

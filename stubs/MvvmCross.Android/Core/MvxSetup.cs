@@ -24,7 +24,6 @@ namespace MvvmCross.Core
     /// </summary>
     public interface IMvxSetup
     {
-        event EventHandler<MvxSetupStateEventArgs> StateChanged;
         MvxSetupState State { get; }
         void Initialize();
     }

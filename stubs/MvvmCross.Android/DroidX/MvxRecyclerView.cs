@@ -14,9 +14,6 @@ namespace MvvmCross.DroidX.RecyclerView
 {
     public interface IMvxRecyclerAdapter
     {
-        IEnumerable ItemsSource { get; set; }
-        ICommand ItemClick { get; set; }
-        object GetItem(int position);
     }
 
     public class MvxRecyclerView : AndroidX.RecyclerView.Widget.RecyclerView

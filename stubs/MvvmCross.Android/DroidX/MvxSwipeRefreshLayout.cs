@@ -1,7 +1,6 @@
 // Stand-in for MvvmCross's DroidX swipe-refresh layout: a pull runs the bound refresh command.
 using System.Windows.Input;
 using Android.Content;
-using Android.Runtime;
 using Android.Util;
 using AndroidX.SwipeRefreshLayout.Widget;
 
@@ -16,10 +15,6 @@ namespace MvvmCross.DroidX
                 if (RefreshCommand?.CanExecute(null) == true)
                     RefreshCommand.Execute(null);
             };
-        }
-
-        protected MvxSwipeRefreshLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
 
         public ICommand RefreshCommand { get; set; }

@@ -22,11 +22,6 @@ namespace MvvmCross.Platforms.Android.Views
             BindingContext = new MvxAndroidBindingContext(this, new MvxLayoutInflaterHolder(() => LayoutInflater));
         }
 
-        protected MvxActivity(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-            BindingContext = new MvxAndroidBindingContext(this, new MvxLayoutInflaterHolder(() => LayoutInflater));
-        }
-
         public IMvxBindingContext BindingContext { get; set; }
 
         public object DataContext
@@ -106,10 +101,6 @@ namespace MvvmCross.Platforms.Android.Views
     public class MvxActivity<TViewModel> : MvxActivity where TViewModel : class, IMvxViewModel
     {
         protected MvxActivity()
-        {
-        }
-
-        protected MvxActivity(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

@@ -8,11 +8,6 @@ namespace MvvmCross.Platforms.Android.Views
 {
     public class MvxAndroidApplication : Application
     {
-        public MvxAndroidApplication()
-        {
-            Instance = this;
-        }
-
         protected MvxAndroidApplication(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
             Instance = this;
@@ -29,10 +24,6 @@ namespace MvvmCross.Platforms.Android.Views
         where TMvxAndroidSetup : MvxAndroidSetup<TApplication>, new()
         where TApplication : class, IMvxApplication, new()
     {
-        public MvxAndroidApplication()
-        {
-        }
-
         protected MvxAndroidApplication(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }

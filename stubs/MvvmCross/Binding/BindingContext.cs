@@ -11,7 +11,6 @@ namespace MvvmCross.Binding.BindingContext
     public interface IMvxBindingContext : IDisposable
     {
         object DataContext { get; set; }
-        event EventHandler DataContextChanged;
         void DelayBind(Action action);
         void RegisterBinding(object target, IMvxUpdateableBinding binding);
         void ClearAllBindings();
@@ -31,13 +30,6 @@ namespace MvvmCross.Binding.BindingContext
         {
         }
 
-        public MvxBindingContext(object dataContext)
-        {
-            this.dataContext = dataContext;
-        }
-
-        public event EventHandler DataContextChanged;
-
         public object DataContext
         {
             get => dataContext;
@@ -49,7 +41,6 @@ namespace MvvmCross.Binding.BindingContext
                 dataContext = value;
                 foreach (var (_, binding) in bindings.ToList())
                     binding.DataContext = value;
-                DataContextChanged?.Invoke(this, EventArgs.Empty);
                 RunDelayedActions();
             }
         }
@@ -114,8 +105,6 @@ namespace MvvmCross.Binding.BindingContext
             => new(owner, target);
 
         public static void DelayBind(this IMvxBindingContextOwner owner, Action action) => owner.BindingContext.DelayBind(action);
-
-        public static void ClearAllBindings(this IMvxBindingContextOwner owner) => owner.BindingContext.ClearAllBindings();
     }
 
     public static class MvxBindingContextExtensions

@@ -106,22 +106,9 @@ namespace MvvmCross.Binding.BindingContext
             return this;
         }
 
-        public MvxFluentBindingDescription<TTarget> For(string targetName)
-        {
-            Description.TargetName = targetName;
-            return this;
-        }
-
         public MvxFluentBindingDescription<TTarget> To<TSource>(Expression<Func<TSource, object>> sourcePath)
         {
             Description.SourcePath = MvxBindingExpressions.SourcePath(sourcePath);
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget> WithConversion(IMvxValueConverter converter, object converterParameter = null)
-        {
-            Description.Converter = converter;
-            Description.ConverterParameter = converterParameter;
             return this;
         }
     }

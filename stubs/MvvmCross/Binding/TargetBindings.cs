@@ -54,8 +54,6 @@ namespace MvvmCross.Binding.Bindings.Target
         {
         }
 
-        protected void FireValueChanged(TValue value) => ValueChanged?.Invoke(this, new MvxTargetChangedEventArgs(value));
-
         public void Dispose()
         {
             Dispose(true);
@@ -79,7 +77,6 @@ namespace MvvmCross.Binding.Bindings.Target.Construction
     {
         void RegisterFactory(Type targetType, string targetName, Func<object, IMvxTargetBinding> factory);
         bool TryCreateBinding(object target, string targetName, out IMvxTargetBinding binding);
-        void RegisterDefaultName(Type targetType, string targetName);
         bool TryGetDefaultName(Type targetType, out string targetName);
     }
 
