@@ -28,7 +28,7 @@ public class AddAndShowTests
 
         device.Execute("tap #button_add_account");
         device.Execute($"scan {account.Link}");
-        var activation = WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash && r.IsActivation));
+        var activation = PhoneFixture.WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash && r.IsActivation));
         Assert.NotEmpty(account.DevicePublicKey);
         Assert.Equal("firebase-token-of-this-phone", account.FirebaseToken);
 
@@ -38,7 +38,7 @@ public class AddAndShowTests
         PhoneFixture.WaitForScreen(device, "Allow");
         device.Execute("tap Allow");
 
-        Assert.True(WaitFor(() => server.State.Answers.FirstOrDefault(a => a.AuthId == activation.AuthId))?.IsAllowed);
+        Assert.True(PhoneFixture.WaitFor(() => server.State.Answers.FirstOrDefault(a => a.AuthId == activation.AuthId))?.IsAllowed);
         var screen = PhoneFixture.WaitForScreen(device, "#rvMainList");
         Assert.Contains("#tvUserName \"alice\"", screen);
         var alice = Mvx.IoCProvider.Resolve<ITokenService>().GetTokens().Single(t => t.UserName == "alice");
@@ -121,18 +121,6 @@ public class AddAndShowTests
         device.Execute("tap Submit");
         Assert.Contains("The token has been activated.", PhoneFixture.WaitForScreen(device, "OK"));
         device.Execute("tap OK");
-    }
-
-    private static T WaitFor<T>(Func<T> find) where T : class
-    {
-        var found = find();
-        for (var i = 0; i < 75 && found == null; i++)
-        {
-            Thread.Sleep(200);
-            found = find();
-        }
-
-        return found;
     }
 
     private static string Grouped(string code) => code.Insert(code.Length / 2, " ");

@@ -53,4 +53,19 @@ public static class PhoneFixture
 
         return screen;
     }
+
+    /// <summary>
+    /// Looks again every 200 ms for up to 15 s until the find gives something; null when it never does.
+    /// </summary>
+    public static T WaitFor<T>(Func<T> find) where T : class
+    {
+        var found = find();
+        for (var i = 0; i < 75 && found == null; i++)
+        {
+            Thread.Sleep(200);
+            found = find();
+        }
+
+        return found;
+    }
 }

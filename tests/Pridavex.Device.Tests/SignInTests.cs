@@ -89,7 +89,7 @@ public class SignInTests
         using var phone = new DeviceRun("--firebase-token", "token-of-the-run", "--location", "48.85,2.35");
         phone.Send("tap #button_add_account");
         phone.Send($"scan {account.Link}");
-        var activation = WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash));
+        var activation = PhoneFixture.WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash));
         Thread.Sleep(500);
         phone.Send($"push {activation.PushContent}");
         phone.WaitForScreen("\"Allow\"");
@@ -153,7 +153,7 @@ public class SignInTests
         var device = PhoneFixture.StartPhone();
         device.Execute("tap #button_add_account");
         device.Execute($"scan {account.Link}");
-        var activation = WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash));
+        var activation = PhoneFixture.WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash));
 
         // Firebase hands the message over a moment after the server sends it.
         Thread.Sleep(500);
@@ -201,25 +201,13 @@ public class SignInTests
 
     private static AnswerRecord WaitForAnswer(AuthServerHost server, SignInRequestRecord request)
     {
-        var answer = WaitFor(() => server.State.Answers.FirstOrDefault(a => a.AuthId == request.AuthId));
+        var answer = PhoneFixture.WaitFor(() => server.State.Answers.FirstOrDefault(a => a.AuthId == request.AuthId));
         Assert.NotNull(answer);
         return answer;
     }
 
     private static (double, double) Coordinates(AuthServer.Models.AuthRegistrationRequest body)
         => (double.Parse(body.Latitude, CultureInfo.InvariantCulture), double.Parse(body.Longitude, CultureInfo.InvariantCulture));
-
-    private static T WaitFor<T>(Func<T> find) where T : class
-    {
-        var found = find();
-        for (var i = 0; i < 75 && found == null; i++)
-        {
-            Thread.Sleep(200);
-            found = find();
-        }
-
-        return found;
-    }
 
     /// <summary>
     /// The device program in a process of its own on a new data folder, as a person starts it;
