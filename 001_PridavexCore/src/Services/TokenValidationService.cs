@@ -32,12 +32,6 @@ public class TokenValidationService : ITokenValidationService
     private const int SoftTokenDecodedLength = 48;
 
     /// <summary>
-    /// The soft-token account type, whose key field holds the activation PIN instead of a base32
-    /// key.
-    /// </summary>
-    private const AccountType SoftTokenAccountType = (AccountType)28;
-
-    /// <summary>
     /// Not blank, and at most 64 characters once trimmed.
     /// </summary>
     public bool IsValidUserName(string userName)
@@ -62,7 +56,7 @@ public class TokenValidationService : ITokenValidationService
             return false;
         }
 
-        if (accountType == SoftTokenAccountType)
+        if (accountType == AccountType.AuthAnvilSoftToken)
         {
             return true;
         }

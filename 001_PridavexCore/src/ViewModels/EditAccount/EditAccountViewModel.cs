@@ -15,9 +15,6 @@ namespace Pridavex.Core.ViewModels.EditAccount;
 /// </summary>
 public class EditAccountViewModel : BaseViewModel<EditAccountViewModel.EditAccountParameter>
 {
-    // The on-demand and soft-token account types.
-    private const AccountType OnDemandAccountType = (AccountType)1;
-    private const AccountType SoftTokenAccountType = (AccountType)28;
     private readonly IStorageService storageService;
     private readonly ITokenValidationService tokenValidationService;
     private readonly IPromptService promptService;
@@ -32,7 +29,7 @@ public class EditAccountViewModel : BaseViewModel<EditAccountViewModel.EditAccou
     /// <summary>
     /// Accounts that a re-scan matches by user name keep the name they were added with.
     /// </summary>
-    public bool IsUserNameEditingEnabled => accountModel?.AccountType is not (OnDemandAccountType or SoftTokenAccountType);
+    public bool IsUserNameEditingEnabled => accountModel?.AccountType is not (AccountType.AuthAnvilOnDemand or AccountType.AuthAnvilSoftToken);
 
     public EditAccountViewModel(IStorageService storageService,
         ITokenValidationService tokenValidationService,

@@ -240,7 +240,7 @@ public class MainView
 
     protected override void OnBindViewModel(MvxFluentBindingDescriptionSet<BaseFragment<MainViewModel>, MainViewModel> bindingSet)
     {
-        // Icons for every account type except None are cached ahead of time for both views,
+        // Icons for every account type except Unspecified are cached ahead of time for both views,
         // without waiting.
         var imagesToCache = Enum.GetValues<AccountType>()
             .Where(r => r != AccountType.Unspecified)
