@@ -28,19 +28,15 @@ namespace AndroidX.AppCompat.App
 
         public Toolbar Toolbar { get; }
 
-        public bool DisplayHomeAsUpEnabled { get; private set; }
-
-        public bool DisplayShowHomeEnabled { get; private set; }
-
         public string Title
         {
             get => Toolbar.Title;
             set => Toolbar.Title = value;
         }
 
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
 
-        public void SetDisplayShowHomeEnabled(bool showHome) => DisplayShowHomeEnabled = showHome;
+        public void SetDisplayShowHomeEnabled(bool showHome) { }
     }
 
     public static class AppCompatDelegate
@@ -226,15 +222,15 @@ namespace AndroidX.Core.App
             private readonly Notification notification;
             private readonly List<Action> actions = new();
 
-            public Builder(Context context, string channelId) => notification = new Notification { ChannelId = channelId };
+            public Builder(Context context, string channelId) => notification = new Notification();
 
             public Builder SetAutoCancel(bool autoCancel) => Set(() => notification.AutoCancel = autoCancel);
-            public Builder SetSmallIcon(int icon) => Set(() => notification.SmallIcon = icon);
-            public Builder SetPriority(int pri) => Set(() => notification.Priority = pri);
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetPriority(int pri) => this;
             public Builder SetContentText(string text) => Set(() => notification.ContentText = text);
-            public Builder SetVisibility(int visibility) => Set(() => notification.Visibility = visibility);
-            public Builder SetSound(Android.Net.Uri sound) => Set(() => notification.Sound = sound);
-            public Builder SetStyle(Style style) => Set(() => notification.BigText = (style as BigTextStyle)?.Text);
+            public Builder SetVisibility(int visibility) => this;
+            public Builder SetSound(Android.Net.Uri sound) => this;
+            public Builder SetStyle(Style style) => this;
             public Builder SetContentIntent(PendingIntent intent) => Set(() => notification.ContentIntent = intent);
             public Builder AddAction(Action action) => Set(() => actions.Add(action));
 
@@ -255,13 +251,7 @@ namespace AndroidX.Core.App
 
         public class BigTextStyle : Style
         {
-            internal string Text { get; private set; }
-
-            public BigTextStyle BigText(string cs)
-            {
-                Text = cs;
-                return this;
-            }
+            public BigTextStyle BigText(string cs) => this;
         }
 
         /// <summary>
@@ -271,12 +261,10 @@ namespace AndroidX.Core.App
         {
             public Action(int icon, Java.Lang.ICharSequence title, PendingIntent intent)
             {
-                Icon = icon;
                 Title = title?.ToString();
                 ActionIntent = intent;
             }
 
-            public int Icon { get; }
             public string Title { get; }
             public PendingIntent ActionIntent { get; }
         }

@@ -56,8 +56,6 @@ namespace Android.App
 
         protected virtual void OnStart() => Phone.Application?.Dispatch(c => c.OnActivityStarted(this));
 
-        protected virtual void OnRestart() { }
-
         protected virtual void OnResume() => Phone.Application?.Dispatch(c => c.OnActivityResumed(this));
 
         protected virtual void OnPause() => Phone.Application?.Dispatch(c => c.OnActivityPaused(this));
@@ -159,8 +157,6 @@ namespace Android.App
 
         internal void PerformStart()
         {
-            if (State == ActivityState.Stopped)
-                OnRestart();
             OnStart();
             State = ActivityState.Started;
             OnStateChanged();
@@ -280,7 +276,6 @@ namespace Android.App
 
         public bool Cancelable { get; private set; } = true;
 
-        public event EventHandler ShowEvent;
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
 
@@ -310,7 +305,6 @@ namespace Android.App
             }
             IsShowing = true;
             Phone.AddWindow(this);
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         });
 
         public virtual void Dismiss() => Phone.RunOrPost(() =>
@@ -374,22 +368,17 @@ namespace Android.App
         {
             Id = id;
             Name = name;
-            Importance = importance;
         }
 
         public string Id { get; }
         public string Name { get; }
-        public NotificationImportance Importance { get; }
         public int LightColor { get; set; }
-        public bool LightsEnabled { get; private set; }
-        public bool VibrationEnabled { get; private set; }
-        public long[] VibrationPattern { get; private set; }
 
-        public void EnableLights(bool lights) => LightsEnabled = lights;
+        public void EnableLights(bool lights) { }
 
-        public void EnableVibration(bool vibration) => VibrationEnabled = vibration;
+        public void EnableVibration(bool vibration) { }
 
-        public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
+        public void SetVibrationPattern(long[] pattern) { }
     }
 
     /// <summary>
@@ -400,15 +389,9 @@ namespace Android.App
         internal Notification() { }
 
         public int Id { get; internal set; }
-        public string ChannelId { get; internal set; }
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
-        public string BigText { get; internal set; }
-        public int SmallIcon { get; internal set; }
-        public int Priority { get; internal set; }
-        public int Visibility { get; internal set; }
         public bool AutoCancel { get; internal set; }
-        public Android.Net.Uri Sound { get; internal set; }
         public PendingIntent ContentIntent { get; internal set; }
         public IReadOnlyList<AndroidX.Core.App.NotificationCompat.Action> Actions { get; internal set; } = Array.Empty<AndroidX.Core.App.NotificationCompat.Action>();
     }
@@ -417,8 +400,7 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         Mutable = 0x02000000,
-        UpdateCurrent = 0x08000000,
-        CancelCurrent = 0x10000000
+        UpdateCurrent = 0x08000000
     }
 
     /// <summary>
@@ -453,7 +435,7 @@ namespace Android.App
             var key = $"{broadcast}|{requestCode}|{intent.FilterKey}";
             lock (Issued)
             {
-                if (Issued.TryGetValue(key, out var existing) && (flags & PendingIntentFlags.CancelCurrent) == 0)
+                if (Issued.TryGetValue(key, out var existing))
                 {
                     if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
                         existing.Intent.ReplaceExtras(intent);

@@ -15,8 +15,6 @@ namespace Android.Content
     {
         public const string ClipboardService = "clipboard";
         public const string InputMethodService = "input_method";
-        public const string LayoutInflaterService = "layout_inflater";
-        public const string NotificationService = "notification";
         public const string PowerService = "power";
 
         protected Context() { }
@@ -74,9 +72,7 @@ namespace Android.Content
     {
         SingleTop = 0x20000000,
         NewTask = 0x10000000,
-        ClearTop = 0x04000000,
-        ReorderToFront = 0x00020000,
-        ClearTask = 0x00008000
+        ReorderToFront = 0x00020000
     }
 
     /// <summary>
@@ -264,10 +260,7 @@ namespace Android.Content.Res
         public DisplayMetrics DisplayMetrics => new()
         {
             Density = Phone.Density,
-            ScaledDensity = Phone.ScaledDensity,
-            DensityDpi = (int)(Phone.Density * 160),
-            WidthPixels = Phone.ScreenWidth,
-            HeightPixels = Phone.ScreenHeight
+            ScaledDensity = Phone.ScaledDensity
         };
 
         public int GetDimensionPixelSize(int id)
@@ -309,8 +302,7 @@ namespace Android.Content.PM
     public enum LaunchMode
     {
         Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2
+        SingleTop = 1
     }
 
     [Flags]
@@ -323,13 +315,12 @@ namespace Android.Content.PM
         internal static readonly PackageManager Current = new();
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-            => new() { PackageName = packageName, VersionName = Phone.VersionName, LongVersionCode = 1 };
+            => new() { PackageName = packageName, VersionName = Phone.VersionName };
     }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
         public string VersionName { get; set; }
-        public long LongVersionCode { get; set; }
     }
 }

@@ -34,9 +34,6 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
-        public const int ServiceVersionUpdateRequired = 2;
-        public const int ServiceDisabled = 3;
     }
 
     public class GoogleApiAvailability : Java.Lang.Object
@@ -47,7 +44,7 @@ namespace Android.Gms.Common
 
         public int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.Success;
 
-        public bool IsUserResolvableError(int errorCode) => errorCode is ConnectionResult.ServiceMissing or ConnectionResult.ServiceVersionUpdateRequired or ConnectionResult.ServiceDisabled;
+        public bool IsUserResolvableError(int errorCode) => false;
 
         public Dialog GetErrorDialog(Activity activity, int errorCode, int requestCode)
             => new AlertDialog.Builder(activity).SetMessage($"Google Play services error {errorCode}").Create();

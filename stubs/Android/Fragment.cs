@@ -53,7 +53,6 @@ namespace AndroidX.Fragment.App
             }
         }
 
-        public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
@@ -63,7 +62,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnStop() { }
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
         public virtual void OnHiddenChanged(bool hidden) { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual void OnPrepareOptionsMenu(IMenu menu) { }
@@ -81,7 +79,6 @@ namespace AndroidX.Fragment.App
         {
             if (State < FragmentState.Created && target >= FragmentState.Created)
             {
-                OnAttach(Activity);
                 State = FragmentState.Created;
                 OnCreate(null);
             }
@@ -136,7 +133,6 @@ namespace AndroidX.Fragment.App
             {
                 State = FragmentState.Initializing;
                 OnDestroy();
-                OnDetach();
             }
         }
     }

@@ -30,23 +30,17 @@ namespace Google.Android.Material.Snackbar
     /// </summary>
     public class Snackbar : Java.Lang.Object
     {
-        public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
-        public const int LengthLong = 0;
-
         private readonly LinearLayout layout;
         private Button actionButton;
 
         private Snackbar(View anchor, string text, int duration)
         {
-            Anchor = anchor;
             Text = text;
             Duration = duration;
             layout = new LinearLayout(anchor.Context) { IsWindowRoot = true };
             layout.AddView(new TextView(anchor.Context) { Text = text });
         }
 
-        public View Anchor { get; }
         public string Text { get; }
         public int Duration { get; }
         public View View => layout;
@@ -54,15 +48,9 @@ namespace Google.Android.Material.Snackbar
         public bool IsDismissed { get; private set; }
 
         /// <summary>
-        /// Shown and not dismissed, and its duration (in ms when positive) not yet over.
+        /// Shown and not dismissed, and its duration (in ms) not yet over.
         /// </summary>
-        public bool IsShown => ShownAt != null && !IsDismissed && Duration switch
-        {
-            LengthIndefinite => true,
-            LengthShort => DateTime.UtcNow < ShownAt.Value.AddMilliseconds(1500),
-            LengthLong => DateTime.UtcNow < ShownAt.Value.AddMilliseconds(2750),
-            _ => DateTime.UtcNow < ShownAt.Value.AddMilliseconds(Duration)
-        };
+        public bool IsShown => ShownAt != null && !IsDismissed && DateTime.UtcNow < ShownAt.Value.AddMilliseconds(Duration);
 
         public static Snackbar Make(View view, Java.Lang.ICharSequence text, int duration) => new(view, text?.ToString(), duration);
 

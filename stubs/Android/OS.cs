@@ -74,9 +74,7 @@ namespace Android.OS
 
             public string Tag { get; }
 
-            public bool IsHeld { get; private set; }
-
-            public void Acquire(long timeout) => IsHeld = true;
+            public void Acquire(long timeout) { }
         }
     }
 }
@@ -123,9 +121,6 @@ namespace Android.Util
     {
         public float Density { get; set; }
         public float ScaledDensity { get; set; }
-        public int DensityDpi { get; set; }
-        public int WidthPixels { get; set; }
-        public int HeightPixels { get; set; }
     }
 }
 

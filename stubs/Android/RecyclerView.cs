@@ -440,12 +440,8 @@ namespace AndroidX.RecyclerView.Widget
                 this.swipeDirs = swipeDirs;
             }
 
-            public virtual int GetDragDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => dragDirs;
-
-            public virtual int GetSwipeDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => swipeDirs;
-
             public override int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
-                => MakeMovementFlags(GetDragDirs(recyclerView, viewHolder), GetSwipeDirs(recyclerView, viewHolder));
+                => MakeMovementFlags(dragDirs, swipeDirs);
         }
     }
 }

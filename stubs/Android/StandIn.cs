@@ -486,10 +486,8 @@ namespace Android.StandIn
         internal static Java.Lang.Object GetSystemService(string name, Context context) => name switch
         {
             Context.ClipboardService => SystemServices.Clipboard,
-            Context.NotificationService => NotificationManager.Current,
             Context.PowerService => SystemServices.Power,
             Context.InputMethodService => SystemServices.InputMethods,
-            Context.LayoutInflaterService => LayoutInflater.From(context),
             _ => null
         };
 
@@ -678,22 +676,9 @@ namespace Android.StandIn
             var flags = intent.Flags;
             var mode = type.GetCustomAttribute<ActivityAttribute>(true)?.LaunchMode ?? LaunchMode.Multiple;
             var singleTop = mode == LaunchMode.SingleTop || (flags & ActivityFlags.SingleTop) != 0;
-            if ((flags & (ActivityFlags.ClearTask | ActivityFlags.NewTask)) == (ActivityFlags.ClearTask | ActivityFlags.NewTask))
-                foreach (var old in Stack.ToList())
-                    Finish(old);
             var existing = Stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
-            if (existing != null && (flags & ActivityFlags.ClearTop) != 0)
-            {
-                foreach (var above in Stack.SkipWhile(a => a != existing).Skip(1).ToList())
-                    Finish(above);
-                if (!singleTop)
-                {
-                    Finish(existing);
-                    existing = null;
-                }
-            }
-            if (existing != null && ((flags & ActivityFlags.ReorderToFront) != 0 || mode >= LaunchMode.SingleTask
-                || (singleTop && existing == Top) || (flags & ActivityFlags.ClearTop) != 0))
+            if (existing != null && ((flags & ActivityFlags.ReorderToFront) != 0
+                || (singleTop && existing == Top)))
             {
                 BringToFront(existing, intent);
                 return;

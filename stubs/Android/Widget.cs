@@ -80,25 +80,20 @@ namespace Android.Widget
         public GravityFlags Gravity { get; set; }
         public ImeAction ImeOptions { get; set; }
         public int CompoundDrawablePadding { get; set; }
-        public int CurrentTextColor { get; private set; }
-        public int CurrentHintTextColor { get; private set; }
         public float TextSize { get; private set; }
-        public bool IsSingleLine { get; private set; }
-        public Drawable[] CompoundDrawables { get; private set; } = new Drawable[4];
 
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
-        public void SetTextColor(Color color) => CurrentTextColor = color;
+        public void SetTextColor(Color color) { }
 
-        public void SetHintTextColor(Color color) => CurrentHintTextColor = color;
+        public void SetHintTextColor(Color color) { }
 
         public void SetTextSize(ComplexUnitType unit, float size)
             => TextSize = unit switch { ComplexUnitType.Dip => size * Phone.Density, ComplexUnitType.Sp => size * Phone.ScaledDensity, _ => size };
 
-        public void SetSingleLine(bool singleLine) => IsSingleLine = singleLine;
+        public void SetSingleLine(bool singleLine) { }
 
-        public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom)
-            => CompoundDrawables = new[] { left, top, right, bottom };
+        public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
     }
 
     public class EditText : TextView

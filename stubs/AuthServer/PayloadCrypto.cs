@@ -14,8 +14,6 @@ public static class PayloadCrypto
 {
     public static string ToPublicKeyString(RSA key) => Convert.ToBase64String(key.ExportSubjectPublicKeyInfo());
 
-    public static string ToPrivateKeyString(RSA key) => Convert.ToBase64String(key.ExportPkcs8PrivateKey());
-
     public static RSA FromPublicKeyString(string publicKey)
     {
         var rsa = RSA.Create();

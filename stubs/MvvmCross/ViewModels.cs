@@ -50,10 +50,7 @@ namespace MvvmCross.ViewModels
     {
         void Prepare();
         Task Initialize();
-        void ViewCreated();
-        void ViewAppearing();
         void ViewAppeared();
-        void ViewDisappearing();
         void ViewDisappeared();
         void ViewDestroy(bool viewFinishing = true);
     }
@@ -71,19 +68,7 @@ namespace MvvmCross.ViewModels
 
         public virtual Task Initialize() => Task.CompletedTask;
 
-        public virtual void ViewCreated()
-        {
-        }
-
-        public virtual void ViewAppearing()
-        {
-        }
-
         public virtual void ViewAppeared()
-        {
-        }
-
-        public virtual void ViewDisappearing()
         {
         }
 

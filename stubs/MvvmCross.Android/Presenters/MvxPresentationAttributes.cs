@@ -32,25 +32,11 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
             ActivityHostViewModelType = activityHostViewModelType;
             FragmentContentId = fragmentContentId;
             AddToBackStack = addToBackStack;
-            EnterAnimation = enterAnimation;
-            ExitAnimation = exitAnimation;
-            PopEnterAnimation = popEnterAnimation;
-            PopExitAnimation = popExitAnimation;
-            TransitionStyle = transitionStyle;
-            FragmentHostViewType = fragmentHostViewType;
-            IsCacheableFragment = isCacheableFragment;
         }
 
         public Type ActivityHostViewModelType { get; set; }
         public int FragmentContentId { get; set; }
         public bool AddToBackStack { get; set; }
-        public int EnterAnimation { get; set; }
-        public int ExitAnimation { get; set; }
-        public int PopEnterAnimation { get; set; }
-        public int PopExitAnimation { get; set; }
-        public int TransitionStyle { get; set; }
-        public Type FragmentHostViewType { get; set; }
-        public bool IsCacheableFragment { get; set; }
     }
 }
 

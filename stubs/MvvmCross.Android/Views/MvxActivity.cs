@@ -51,25 +51,12 @@ namespace MvvmCross.Platforms.Android.Views
         {
             base.OnCreate(savedInstanceState);
             ViewModel ??= MvxPendingViewModels.Take(Intent) ?? CreateViewModel();
-            ViewModel?.ViewCreated();
-        }
-
-        protected override void OnStart()
-        {
-            base.OnStart();
-            ViewModel?.ViewAppearing();
         }
 
         protected override void OnResume()
         {
             base.OnResume();
             ViewModel?.ViewAppeared();
-        }
-
-        protected override void OnPause()
-        {
-            ViewModel?.ViewDisappearing();
-            base.OnPause();
         }
 
         protected override void OnStop()

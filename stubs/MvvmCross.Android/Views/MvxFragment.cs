@@ -1,5 +1,4 @@
 // Stand-in for MvvmCross's fragments: a bindable AndroidX fragment whose lifecycle drives its view model.
-using Android.OS;
 using Android.Views;
 using AndroidX.Fragment.App;
 using MvvmCross.Binding.BindingContext;
@@ -39,28 +38,10 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
             set => DataContext = value;
         }
 
-        public override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-            ViewModel?.ViewCreated();
-        }
-
-        public override void OnStart()
-        {
-            base.OnStart();
-            ViewModel?.ViewAppearing();
-        }
-
         public override void OnResume()
         {
             base.OnResume();
             ViewModel?.ViewAppeared();
-        }
-
-        public override void OnPause()
-        {
-            ViewModel?.ViewDisappearing();
-            base.OnPause();
         }
 
         public override void OnStop()

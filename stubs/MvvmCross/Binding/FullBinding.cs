@@ -59,7 +59,7 @@ namespace MvvmCross.Binding.Bindings
                 mode = MvxBindingMode.OneWay;
 
             targetBinding.SubscribeToEvents();
-            if (mode is MvxBindingMode.TwoWay or MvxBindingMode.OneWayToSource)
+            if (mode == MvxBindingMode.TwoWay)
                 targetBinding.ValueChanged += OnTargetValueChanged;
         }
 
@@ -123,12 +123,12 @@ namespace MvvmCross.Binding.Bindings
 
         /// <summary>
         /// Walks the path again from the data context, re-subscribing along the way, and pushes
-        /// the value when the mode sends values to the target.
+        /// the value to the target.
         /// </summary>
         private void Refresh()
         {
             Unsubscribe();
-            if (disposed || mode == MvxBindingMode.OneWayToSource)
+            if (disposed)
                 return;
 
             var current = dataContext;
@@ -138,7 +138,7 @@ namespace MvvmCross.Binding.Bindings
             for (var i = 0; i < path.Length; i++)
             {
                 var name = path[i];
-                if (mode != MvxBindingMode.OneTime && current is INotifyPropertyChanged notifier)
+                if (current is INotifyPropertyChanged notifier)
                 {
                     PropertyChangedEventHandler handler = (_, e) => OnSourceChanged(name, e);
                     notifier.PropertyChanged += handler;

@@ -8,8 +8,6 @@ namespace MvvmCross.Binding
     {
         Default,
         TwoWay,
-        OneWay,
-        OneTime,
-        OneWayToSource
+        OneWay
     }
 }
