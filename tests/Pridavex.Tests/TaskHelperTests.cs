@@ -78,4 +78,47 @@ public class TaskHelperTests
 
         Assert.Null(await TaskHelper.RunWithDelay(() => Task.FromResult("late"), TimeSpan.FromSeconds(10), canceled.Token));
     }
+
+    [Fact]
+    public void A_given_up_call_that_fails_later_raises_nothing()
+    {
+        var context = new RecordingContext();
+        var givenUp = new TaskCompletionSource<string>();
+        SynchronizationContext.SetSynchronizationContext(context);
+        try
+        {
+            TaskHelper.RunNotAwaited(givenUp.Task);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        givenUp.SetException(new HttpRequestException("unreachable"));
+
+        Assert.Equal(0, context.Posted);
+    }
+
+    [Fact]
+    public async Task Unique_calls_share_a_run_only_for_the_same_name_and_parameter()
+    {
+        var gate = new TaskCompletionSource<string>();
+        var first = TaskHelper.RunUnique("lookup", () => gate.Task);
+        var joined = TaskHelper.RunUnique("lookup", () => Task.FromResult("second"));
+        // No parameter and the parameter 0 give the same hash.
+        var other = TaskHelper.RunUnique("lookup", () => Task.FromResult("other"), 0);
+        gate.SetResult("first");
+
+        Assert.Equal(["first", "first", "other"], await Task.WhenAll(first, joined, other));
+    }
+
+    /// <summary>
+    /// Counts what is posted to it, such as a fault an async void method raises, and runs nothing.
+    /// </summary>
+    private sealed class RecordingContext : SynchronizationContext
+    {
+        public int Posted { get; private set; }
+
+        public override void Post(SendOrPostCallback callback, object state) => Posted++;
+    }
 }

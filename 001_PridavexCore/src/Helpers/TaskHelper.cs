@@ -24,9 +24,8 @@ public static class TaskHelper
     };
 
     /// <summary>
-    /// Keyed by UniqueTaskIdentifier, whose equality compares only the combined hash, so two
-    /// different keys with the same hash share one entry. Every access goes through a lock on this
-    /// dictionary.
+    /// Keyed by UniqueTaskIdentifier, which is equal only for the same name, result type and
+    /// parameter. Every access goes through a lock on this dictionary.
     /// </summary>
     private static readonly Dictionary<UniqueTaskIdentifier, Task> UniqueTasks = new Dictionary<UniqueTaskIdentifier, Task>();
 
@@ -84,13 +83,12 @@ public static class TaskHelper
             throw new ArgumentNullException(nameof(task));
         }
 
-        // Only cancellation is swallowed; any other fault escapes an async void method and is
-        // raised on the captured context.
+        // Every fault is observed here, so none escapes this async void method.
         try
         {
             await task.ConfigureAwait(false);
         }
-        catch (OperationCanceledException)
+        catch (Exception)
         {
         }
     }
@@ -208,7 +206,7 @@ public static class TaskHelper
         {
             if (UniqueTasks.ContainsKey(identifier))
             {
-                // This cast throws if a colliding key holds a task of another result type.
+                // The result type is part of the key, so the entry holds a task of this type.
                 currentTask = (Task<T>)UniqueTasks[identifier];
             }
 
@@ -236,10 +234,11 @@ public static class TaskHelper
         finally
         {
             // The first caller to finish removes the entry, so a caller arriving afterwards starts
-            // a new run even if others are still awaiting.
+            // a new run even if others are still awaiting. An entry that a newer run has taken over
+            // stays.
             lock (UniqueTasks)
             {
-                if (UniqueTasks.ContainsKey(identifier))
+                if (UniqueTasks.TryGetValue(identifier, out var entry) && entry == currentTask)
                 {
                     UniqueTasks.Remove(identifier);
                 }
@@ -312,21 +311,27 @@ public static class TaskHelper
     public struct UniqueTaskIdentifier
     {
         private readonly int hashCode;
+        private readonly string name;
+        private readonly Type type;
+        private readonly object parameter;
 
         public string UniqName { get; }
 
         public UniqueTaskIdentifier(string name, Type type, object parameter)
         {
             // XOR of the parts means swapping equal hashes between name and parameter gives the
-            // same key, and null parts contribute 0.
+            // same hash, and null parts contribute 0; Equals tells such keys apart.
             this.hashCode = (name?.GetHashCode() ?? 0) ^ (type?.GetHashCode() ?? 0) ^ (parameter?.GetHashCode() ?? 0);
             this.UniqName = $"'{name}' UTI: {hashCode}";
+            this.name = name;
+            this.type = type;
+            this.parameter = parameter;
         }
 
         public override bool Equals(object obj)
         {
-            // Equality is by hash only; a null argument throws.
-            return this.GetHashCode() == obj.GetHashCode();
+            // Equal for the same name, result type and parameter; a null argument is not equal.
+            return obj is UniqueTaskIdentifier other && name == other.name && type == other.type && Equals(parameter, other.parameter);
         }
 
         public override int GetHashCode()
