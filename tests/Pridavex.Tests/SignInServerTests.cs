@@ -76,6 +76,13 @@ public class SignInServerTests : IAsyncLifetime
         {
             deviceKey.ImportPkcs8PrivateKey(Convert.FromBase64String(Data.GetPrivateKey(hash)), out _);
             Assert.Equal(account.DevicePublicKey, Convert.ToBase64String(deviceKey.ExportSubjectPublicKeyInfo()));
+            Assert.Equal(2048, deviceKey.KeySize);
+        }
+
+        // The posted registration is not written to the log.
+        using (var log = new StreamReader(new FileStream(Mvx.IoCProvider.Resolve<IAppFiles>().GetAbsoluteTxtLogPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            Assert.DoesNotContain(Data.PushTagString, log.ReadToEnd());
         }
 
         var serverKey = account.DevicePublicKey;

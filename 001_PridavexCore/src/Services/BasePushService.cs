@@ -467,9 +467,9 @@ namespace Pridavex.Core.Services
 
         private void GenerateAndSaveKey(GCMInfoModel gCMInfoModel)
         {
-            // A 1024-bit key pair is created for each account hash. Both halves are exported to
+            // A 2048-bit key pair is created for each account hash. Both halves are exported to
             // storage before the key object is disposed.
-            using (var key = Cryptography.GenerateKey(1024))
+            using (var key = Cryptography.GenerateKey(2048))
             {
                 var privateKey = key.ToPrivateKey();
                 var publicKey = key.ToPublicKey();

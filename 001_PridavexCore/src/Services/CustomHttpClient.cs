@@ -165,7 +165,8 @@ public class CustomHttpClient
         // A string is posted as is, so callers can pass ready-made JSON without it being
         // serialized a second time.
         var content = objToConvert is string str ? str : SerializeHelper.SerializeObject(objToConvert);
-        Log.LogInformation("Data to post: {content}", content);
+        // Only the size is logged: the body can hold keys and device secrets.
+        Log.LogInformation("Data to post: {length} characters", content.Length);
         return new StringContent(content, null, "application/json");
     }
 
