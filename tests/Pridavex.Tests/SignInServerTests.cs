@@ -94,6 +94,7 @@ public class SignInServerTests : IAsyncLifetime
         Assert.Equal((false, Lang.QRCodeExpired), (wrong.Success, wrong.FailResult));
         Assert.Equal(serverKey, server.State.FindAccount(hash).DevicePublicKey);
         Assert.Single(Realms.GetItems<HomeRealm>());
+        Assert.Equal(1, Realms.Count<HomeRealm>());
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class BaseDbService : IBaseDbService
         {
             if ((exc.Result == SQLite3.Result.Busy || exc.Result == SQLite3.Result.Locked) && retryCounter != 0)
             {
-                new ManualResetEvent(false).WaitOne(500);
+                Thread.Sleep(500);
                 ExecWithRetries(operation, --retryCounter);
             }
             else
@@ -72,7 +72,7 @@ public class BaseDbService : IBaseDbService
         {
             if ((exc.Result == SQLite3.Result.Busy || exc.Result == SQLite3.Result.Locked) && retryCounter != 0)
             {
-                new ManualResetEvent(false).WaitOne(250);
+                Thread.Sleep(250);
                 return GetWithRetries(operation, --retryCounter);
             }
 
@@ -100,11 +100,11 @@ public class BaseDbService : IBaseDbService
         {
             try
             {
-                // Any error here, including no row with that key, gives null. Such errors are
-                // never retried, because they never reach GetWithRetries.
+                // No row with that key gives null; other errors reach GetWithRetries, which
+                // retries busy or locked ones and rethrows the rest.
                 return Connection.Get<T>(primaryKey);
             }
-            catch
+            catch (InvalidOperationException)
             {
                 return null;
             }
@@ -144,7 +144,7 @@ public class BaseDbService : IBaseDbService
         return GetWithRetries(() =>
         {
             // A null filter counts every row in the table.
-            return Connection.Table<T>().Count(filter);
+            return filter is null ? Connection.Table<T>().Count() : Connection.Table<T>().Count(filter);
         });
     }
 }
