@@ -2,6 +2,7 @@ using System.Text;
 using MvvmCross;
 using Pridavex.Core.Entity;
 using Pridavex.Core.Helpers;
+using Pridavex.Core.Services;
 using Pridavex.Core.Services.Cryptography;
 using Pridavex.Core.ViewModels.TokenGeneration;
 using Xunit;
@@ -34,7 +35,11 @@ public class OneTimePasswordTests
     [InlineData(8, 2000000000L / 30, 69279037)]
     [InlineData(8, 20000000000L / 30, 65353130)]
     public void Hotp_matches_the_published_vectors(int digits, long counter, int expected)
-        => Assert.Equal(expected, new OneTimePassword(Secret, digits, counter).GetCode());
+    {
+        Assert.Equal(expected, new OneTimePassword(Secret, digits, counter).GetCode());
+        // The provider keeps leading zeros.
+        Assert.Equal(expected.ToString("D" + digits), new OneTimePasswordProviderProvider().GetCode(Secret, digits, counter));
+    }
 
     [Fact]
     public void Totp_is_the_hotp_of_the_current_step_however_the_base32_secret_is_written()
@@ -43,14 +48,17 @@ public class OneTimePasswordTests
         {
             long step;
             int code;
+            string provided;
             do
             {
                 step = Step;
                 code = new OneTimePassword(secret, 8, 30).GetCode();
+                provided = new OneTimePasswordProviderProvider().GetCode(secret, 8, 30);
             }
             while (step != Step);
 
             Assert.Equal(new OneTimePassword(Secret, 8, step).GetCode(), code);
+            Assert.Equal(code.ToString("D8"), provided);
         }
     }
 

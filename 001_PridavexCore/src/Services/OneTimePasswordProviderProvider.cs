@@ -6,24 +6,24 @@ namespace Pridavex.Core.Services
 	public class OneTimePasswordProviderProvider: IOneTimePasswordProvider
 	{
 		/// <summary>
-		/// The returned string has no zero padding, so any leading zeros of the code are lost.
+		/// The returned string is zero padded to the code length, so leading zeros are kept.
 		/// </summary>
-		public string GetCode(string secretKey, int timeInterval, int codeLength)
+		public string GetCode(string secretKey, int codeLength, int timeInterval)
 		{
-			var oneTimePassword = new OneTimePassword(secretKey,timeInterval, codeLength);
+			var oneTimePassword = new OneTimePassword(secretKey, codeLength, timeInterval);
 			var code = oneTimePassword.GetCode();
-			return code.ToString();
+			return code.ToString().PadLeft(codeLength, '0');
 		}
 
 		/// <summary>
-		/// Parameters come in a different order from the string-key overload: code length before
-		/// time.
+		/// Code length comes before the counter, as in the string-key overload; the code is zero
+		/// padded the same way.
 		/// </summary>
 		public string GetCode(byte[] secretKey, int codeLength, long time)
 		{
 			var oneTimePassword = new OneTimePassword(secretKey, codeLength, time);
 			var code = oneTimePassword.GetCode();
-			return code.ToString();
+			return code.ToString().PadLeft(codeLength, '0');
 		}
 		
 	}
