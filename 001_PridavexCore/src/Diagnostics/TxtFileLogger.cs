@@ -32,7 +32,11 @@ public class TxtFileLogger : ILogger
 		if (!IsEnabled(logLevel)) return;
 
 		var message = formatter(state, exception);
-		textWriter.WriteLine($"[{DateTime.Now}] [{logLevel}] [{name}] {message}");
-		textWriter.Flush();
+		// The loggers of one provider share the writer, so each line is written under its lock.
+		lock (textWriter)
+		{
+			textWriter.WriteLine($"[{DateTime.Now}] [{logLevel}] [{name}] {message}");
+			textWriter.Flush();
+		}
 	}
 }
