@@ -98,6 +98,18 @@ public class SignInServerTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task A_push_for_an_account_whose_realm_is_not_stored_still_opens_the_login_screen()
+    {
+        var (token, account) = await RegisterAsync();
+        Realms.Delete(token.ID);
+        var request = server.State.CreateRequest(account.AccountHash);
+
+        await Push.ProcessConfirmationRequest(new Auth(request.AuthId, server.HomeRealm));
+
+        Assert.Equal(request.AuthId, Assert.Single(app.Shown.OfType<LoginAccountViewModel>()).Parameter.RequestorAuth.Auth.AuthId);
+    }
+
+    [Fact]
     public async Task Backup_channel_finds_the_pending_request_and_its_details_decrypt_to_what_the_server_made()
     {
         var (_, account) = await RegisterAsync();
