@@ -145,7 +145,8 @@ namespace Pridavex.Core.ViewModels
 			}
 
 			IsLoading = true;
-
+			try
+			{
 			// The one-second delay comes before the lookup for pending confirmations.
 			var pendingConfirmation = await TaskHelper.RunWithDelay(() => pushService.TryFindPendingRequestsAsync(CancellationToken.None), TimeSpan.FromSeconds(1), CancellationToken.None);
 
@@ -153,10 +154,12 @@ namespace Pridavex.Core.ViewModels
             {
                 await pushService.ProcessConfirmationRequest(pendingConfirmation);
             }
-
-            // Only reached if nothing above throws; an exception leaves IsLoading true and later
-            // refreshes return early.
+			}
+			finally
+			{
+            // Reached also when the lookup or the processing throws, so later refreshes still run.
             IsLoading = false;
+			}
 		}
 
 		public override void ViewAppeared()
@@ -327,8 +330,8 @@ namespace Pridavex.Core.ViewModels
 
 		public async Task OnItemRemove(MainListItem item)
         {
-            // Hides reorder handles while the confirm dialog is open; they are restored only if
-            // the user cancels.
+            // Hides reorder handles while the confirm dialog is open; they are restored when it
+            // closes.
             foreach (var token in Source)
             {
                 token.IsReorderButtonVisible = false;
@@ -345,6 +348,7 @@ namespace Pridavex.Core.ViewModels
                 softTokenDbService.Delete(item.Id);
                 homeRealmDbService.Delete(item.Id);
                 IsReorderEnabled = Source.Count > 1;
+                EnableEditMode(Source, IsEditModeEnabled);
             }
 			else
 			{
@@ -464,9 +468,9 @@ namespace Pridavex.Core.ViewModels
 				}
 				finally
 				{
-					// Runs after every catch, so the Error or Cancelled state set there is
-					// overwritten by Completed.
-					Services.BasePushService.PushProcessingState = Services.BasePushService.ProcessingState.Completed;
+					// Runs after every catch; the Error or Cancelled state set there is kept.
+					if (Services.BasePushService.PushProcessingState == Services.BasePushService.ProcessingState.StartQrCodeProcessing)
+						Services.BasePushService.PushProcessingState = Services.BasePushService.ProcessingState.Completed;
 				}
 			}
 		}
