@@ -122,11 +122,10 @@ namespace Pridavex.Core.Services
 		/// <returns></returns>
 		protected Token ParseToken(string result)
 		{
-			// The whole link is URL-decoded before Uri parsing, so encoded characters in the label
-			// and query are already decoded here.
-			var linkResult = HttpUtility.UrlDecode(result) ?? throw new InvalidOperationException();
-			var url = new Uri(linkResult);
-			var userOrgName = url.AbsolutePath;
+			// Only the label is URL-decoded here; query values are decoded once, by ParseQueryString,
+			// so encoded '&', '=', '%' or '+' in them stay part of the value.
+			var url = new Uri(result);
+			var userOrgName = HttpUtility.UrlDecode(url.AbsolutePath) ?? throw new InvalidOperationException();
 			// A label such as "Issuer:alice" becomes "alice"; with no colon, LastIndexOf returns
 			// -1 and the whole path is kept.
 			var lastIndex = userOrgName.LastIndexOf(':');
@@ -142,9 +141,8 @@ namespace Pridavex.Core.Services
 			}
 			var key = HttpUtility.ParseQueryString(url.Query).Get("secret");
 			model.Key = key;
-			// The check runs against the raw link text, so any occurrence of "issuer" triggers the
-			// lookup, even if no such parameter exists.
-			if (result.Contains("issuer"))
+			// Only an issuer parameter triggers the lookup, not the word in the label.
+			if (HttpUtility.ParseQueryString(url.Query).Get("issuer") != null)
 			{
 				var value = HttpUtility.ParseQueryString(url.Query).Get("issuer");
 				var img = AccountNameUtils.AuthAnvilOnDemandToPassly(value);
@@ -160,12 +158,12 @@ namespace Pridavex.Core.Services
 			}
 			model.ID = Guid.NewGuid().ToString();
 
-			if (result.Contains("period"))
+			if (HttpUtility.ParseQueryString(url.Query).Get("period") != null)
 				model.Time = Int32.Parse(HttpUtility.ParseQueryString(url.Query).Get("period"));
 			else
 				model.Time = DefaultPeriodTime;
 
-			if (result.Contains("digits"))
+			if (HttpUtility.ParseQueryString(url.Query).Get("digits") != null)
 				model.Digits = int.Parse(HttpUtility.ParseQueryString(url.Query).Get("digits"));
 			else
 				model.Digits = DefaultDigits;

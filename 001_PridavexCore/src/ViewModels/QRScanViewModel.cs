@@ -200,15 +200,20 @@ public class QRScanViewModel : BaseViewModel<QRScanViewModel.ScanResultParameter
                 openScanner = true;
             }
         }
+        catch
+        {
+            // A failure reopens the scanner, as a refused code does.
+            openScanner = true;
+            throw;
+        }
         finally
         {
             // Disposing the subscription hides the loading prompt even if scanning or navigation
-            // throws; the flags below are then left unreset.
+            // throws; the flags are reset then too.
             loadingSub?.Dispose();
+            Scanning = openScanner;
+            parsingToken = false;
         }
-
-        Scanning = openScanner;
-        parsingToken = false;
     }
 
     private async Task<bool> TryRegisterAndRedirect(Token token)

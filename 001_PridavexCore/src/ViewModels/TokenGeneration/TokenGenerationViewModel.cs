@@ -160,6 +160,7 @@ public class TokenGenerationViewModel : BaseViewModel<TokenGenerationViewModel.T
     private string tapActionString;
     private bool isTapped;
     private Timer timer;
+    private readonly object timerLock = new object();
     private bool isGetPasswordButtonVisible;
 
     public string IssuerService { get; set; }
@@ -264,12 +265,17 @@ public class TokenGenerationViewModel : BaseViewModel<TokenGenerationViewModel.T
     /// </summary>
     private void StopTimer()
     {
-        if (timer is not null)
+        // Under the lock, so a handler running on a pool thread cannot restart the timer while it
+        // is released.
+        lock (timerLock)
         {
-            timer.Elapsed -= OnTimerElapsed;
-            timer.Elapsed -= OnDemandTimerElapsed;
-            timer.Dispose();
-            timer = null;
+            if (timer is not null)
+            {
+                timer.Elapsed -= OnTimerElapsed;
+                timer.Elapsed -= OnDemandTimerElapsed;
+                timer.Dispose();
+                timer = null;
+            }
         }
     }
 
@@ -335,8 +341,15 @@ public class TokenGenerationViewModel : BaseViewModel<TokenGenerationViewModel.T
 
     private void RestartTimer(TimeSpan duration)
     {
-        timer.Interval = duration.TotalMilliseconds;
-        timer.Start();
+        lock (timerLock)
+        {
+            // Nothing to restart once the view has disappeared and StopTimer released the timer.
+            if (timer is null)
+                return;
+
+            timer.Interval = duration.TotalMilliseconds;
+            timer.Start();
+        }
     }
 
     public bool IsTapped
