@@ -249,9 +249,9 @@ namespace Pridavex.Core.ViewModels.AddAccount
             }
             catch (Exception e)
             {
-                // An exception here is logged and the wrapper is returned still in its initial
-                // state, so the caller sees whatever default Success that wrapper has.
+                // An exception here is logged and reported as a failure with the generic error.
                 Log.LogError(e, e.Message);
+                resultWrapper.SetFailed(Lang.ErrorContactAdministrator);
             }
 
             return resultWrapper;
