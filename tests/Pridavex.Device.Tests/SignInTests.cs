@@ -62,6 +62,28 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task Job9_notifications_of_two_realms_each_answer_their_own_request()
+    {
+        await using var server = PhoneFixture.StartServer();
+        await using var other = PhoneFixture.StartServer();
+        var (device, account) = RegisteredPhone(server);
+        var otherAccount = Register(other, device, "bob", "Globex");
+
+        device.Execute("background");
+        var first = server.State.CreateRequest(account.AccountHash);
+        device.Execute($"push {first.PushContent} Sign in to Acme?");
+        PhoneFixture.WaitForScreen(device, "notification 1");
+        var second = other.State.CreateRequest(otherAccount.AccountHash);
+        device.Execute($"push {second.PushContent} Sign in to Globex?");
+        Assert.Contains("notification 1 \"\" \"Sign in to Acme?\"", PhoneFixture.WaitForScreen(device, "notification 2"));
+
+        device.Execute("notification 1 Approve");
+        Assert.Equal("true", WaitForAnswer(server, first).Reason);
+        Assert.Contains("notification 1 \"\" \"Sign in to Globex?\"", device.Execute("screen"));
+        Assert.DoesNotContain(other.State.Answers, a => a.AuthId == second.AuthId);
+    }
+
+    [Fact]
     public async Task Job10_pull_to_refresh_and_coming_back_to_the_foreground_find_a_pending_request()
     {
         await using var server = PhoneFixture.StartServer();
@@ -149,8 +171,16 @@ public class SignInTests
     /// </summary>
     private static (Device, AccountRecord) RegisteredPhone(AuthServerHost server)
     {
-        var account = server.State.CreateAccount("alice", "Acme");
         var device = PhoneFixture.StartPhone();
+        return (device, Register(server, device, "alice", "Acme"));
+    }
+
+    /// <summary>
+    /// A new server account added on the phone by its link, with its activation request approved.
+    /// </summary>
+    private static AccountRecord Register(AuthServerHost server, Device device, string user, string issuer)
+    {
+        var account = server.State.CreateAccount(user, issuer);
         device.Execute("tap #button_add_account");
         device.Execute($"scan {account.Link}");
         var activation = PhoneFixture.WaitFor(() => server.State.Requests.FirstOrDefault(r => r.AccountHash == account.AccountHash));
@@ -160,7 +190,7 @@ public class SignInTests
         device.Execute($"push {activation.PushContent}");
         PhoneFixture.WaitForScreen(device, "\"Allow\"");
         Answer(server, device, activation, "tap Allow");
-        return (device, account);
+        return account;
     }
 
     /// <summary>

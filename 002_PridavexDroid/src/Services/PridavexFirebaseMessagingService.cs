@@ -177,12 +177,12 @@ namespace Pridavex.Droid.Services
 
             PendingIntent GetBroadcastIntent(Intent actionIntent)
             {
-                // Both action intents share one request code and differ only by action, so Android
-                // keeps them as separate pending intents; UpdateCurrent refreshes their extras for
-                // the newest push.
+                // Both action intents share the notification's id as request code and differ only
+                // by action, so Android keeps them as separate pending intents; UpdateCurrent
+                // refreshes their extras for the newest push of the same realm only.
                 return PendingIntent.GetBroadcast(
                     this,
-                    ActionIntentRequestCode,
+                    hashCode,
                     actionIntent,
                     PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable
                 );
