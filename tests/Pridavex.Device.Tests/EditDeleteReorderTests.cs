@@ -1,3 +1,5 @@
+using MvvmCross;
+using Pridavex.Core.Services.PromptService;
 using Xunit;
 
 namespace Pridavex.Device.Tests;
@@ -72,6 +74,17 @@ public class EditDeleteReorderTests
         var screen = device.Execute("screen");
         Assert.Contains("\"alice\"", screen);
         Assert.DoesNotContain("\"bob\"", screen);
+    }
+
+    [Fact]
+    public void Job6_a_confirm_asked_while_no_screen_is_in_front_answers_no()
+    {
+        PhoneFixture.StartPhone().Execute("background");
+
+        var confirm = Mvx.IoCProvider.Resolve<IPromptService>().ShowConfirmDialogAsync("Delete it?", string.Empty, "Yes", "No");
+
+        Assert.True(confirm.Wait(5000));
+        Assert.False(confirm.Result);
     }
 
     [Fact]

@@ -2,10 +2,13 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using Android.StandIn;
 using MvvmCross;
 using Pridavex.AuthServer;
 using Pridavex.Core.Entity.DB;
 using Pridavex.Core.Services.Interfaces;
+using Pridavex.Core.Services.PromptService;
+using Pridavex.Core.Services.PromptService.Configs;
 using Xunit;
 
 namespace Pridavex.Device.Tests;
@@ -34,6 +37,23 @@ public class SignInTests
         Assert.StartsWith("LoginAccountView", screen);
         Assert.Contains("This sign-in request has expired.", screen);
         Assert.DoesNotContain("\"Allow\"", screen);
+    }
+
+    [Fact]
+    public void Job8_an_action_sheet_closes_when_its_caller_cancels()
+    {
+        var device = PhoneFixture.StartPhone();
+        var config = new ActionSheetConfig();
+        config.Add(new ActionSheetOption("Ignore this request"));
+        config.SetCancel(new ActionSheetOption("Cancel"));
+        using var canceled = new CancellationTokenSource();
+        var sheet = Phone.RunOnMainThread(() => Mvx.IoCProvider.Resolve<IPromptService>().ShowActionSheetAsync(config, canceled.Token));
+        Assert.Contains("\"Ignore this request\"", device.Execute("screen"));
+
+        canceled.Cancel();
+
+        Assert.True(sheet.IsCanceled);
+        Assert.DoesNotContain("\"Ignore this request\"", device.Execute("screen"));
     }
 
     [Fact]

@@ -51,9 +51,11 @@ namespace Pridavex.Droid.Services.Prompt
 
             var tcs = new TaskCompletionSource<ActionSheetOption>();
             var dialog = ShowActionSheetDialog(compatActivity, config, tcs);
-            // The registration is disposed as soon as the task is returned, before the user picks
-            // anything, so a later cancellation of the token does not reach this dialog.
-            using (token?.Register(() => Cancel(dialog, tcs))) return tcs.Task;
+            // The registration lasts until the sheet's task ends, so cancelling the token while the
+            // sheet is open dismisses it and cancels the task.
+            var registration = token?.Register(() => Cancel(dialog, tcs));
+            tcs.Task.ContinueWith(_ => registration?.Dispose(), TaskScheduler.Default);
+            return tcs.Task;
         }
 
         private IDisposable ShowActionSheetDialog(AppCompatActivity activity,
@@ -130,9 +132,10 @@ namespace Pridavex.Droid.Services.Prompt
             if (config.OnAction != null) throw new ArgumentException(ActionShouldBeNull);
             var tcs = new TaskCompletionSource<bool>();
             config.OnAction = x => tcs.TrySetResult(x);
-            // Unlike the alert, a null result is not checked here: without a top activity the task
-            // only ends if the token is cancelled.
+            // As with the alert, without a top activity nothing is shown and the task completes at
+            // once, with false as if the negative button had been pressed.
             var disposableDialog = ShowConfirmDialog(config);
+            if (disposableDialog == null) return false;
             using (token?.Register(() => Cancel(disposableDialog, tcs)))
                 return await tcs.Task;
         }
@@ -192,7 +195,9 @@ namespace Pridavex.Droid.Services.Prompt
                                             fragment.Show(activity.SupportFragmentManager, Tag);
                                         });
 
-            return new DisposableAction(() => fragment.Dismiss());
+            // Dismissed on the UI thread too, so a dispose from another thread comes after the
+            // show queued above.
+            return new DisposableAction(() => activity.SafeRunOnUiThread(fragment.Dismiss));
         }
 
         /// <summary>
