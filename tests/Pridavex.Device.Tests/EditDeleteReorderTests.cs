@@ -1,3 +1,5 @@
+using System.Text;
+using Android.StandIn;
 using MvvmCross;
 using Pridavex.Core.Services.PromptService;
 using Xunit;
@@ -70,6 +72,9 @@ public class EditDeleteReorderTests
         device.Execute("tap Delete");
         device.Execute("tap Yes");
         Assert.DoesNotContain("\"bob\"", device.Execute("screen"));
+        // Nothing of the deleted account is left in the secure storage file.
+        var store = Directory.GetFiles(Phone.DataFolder, "Pridavex.Passly.Storage", SearchOption.AllDirectories);
+        Assert.DoesNotContain("bob", Encoding.UTF8.GetString(File.ReadAllBytes(Assert.Single(store))));
         PhoneFixture.Restart(device);
         var screen = device.Execute("screen");
         Assert.Contains("\"alice\"", screen);

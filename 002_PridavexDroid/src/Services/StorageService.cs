@@ -184,9 +184,8 @@ namespace Pridavex.Droid.Services
             // same time.
             lock (StorageService.SaveLock)
             {
-                // OpenOrCreate does not truncate, so a shorter store leaves old trailing bytes in
-                // the file.
-                using (var isolatedStorageSteam = new IsolatedStorageFileStream(StorageFile, FileMode.OpenOrCreate, FileAccess.Write, IsolatedStorage))
+                // Create truncates, so a shorter store leaves no old trailing bytes in the file.
+                using (var isolatedStorageSteam = new IsolatedStorageFileStream(StorageFile, FileMode.Create, FileAccess.Write, IsolatedStorage))
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'KeyStore.Store(Stream, char[])' is unsupported on: 'ios', 'tvos'
                     keyStore.Store(isolatedStorageSteam, protection.GetPassword());
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'KeyStore.Store(Stream, char[])' is unsupported on: 'ios', 'tvos'
