@@ -102,6 +102,7 @@ namespace AndroidX.RecyclerView.Widget
             var holder = holders[position];
             holders.RemoveAt(position);
             adapter?.OnViewDetachedFromWindow(holder);
+            adapter?.OnViewRecycled(holder);
             RemoveView(holder.ItemView);
             holder.Owner = null;
         }
@@ -203,6 +204,8 @@ namespace AndroidX.RecyclerView.Widget
             public virtual void OnViewAttachedToWindow(Java.Lang.Object holder) { }
 
             public virtual void OnViewDetachedFromWindow(Java.Lang.Object holder) { }
+
+            public virtual void OnViewRecycled(Java.Lang.Object holder) { }
 
             public void RegisterAdapterDataObserver(AdapterDataObserver observer)
             {

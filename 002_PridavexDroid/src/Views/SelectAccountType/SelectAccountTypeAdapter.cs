@@ -40,10 +40,14 @@ namespace Pridavex.Droid.Views.SelectAccountType
             base.OnBindViewHolder(holder, position);
         }
 
-        public override void OnViewDetachedFromWindow(Java.Lang.Object holder)
+        /// <summary>
+        /// Only a recycled row is bound again before it is shown; a row that was just detached may
+        /// come back from the view cache as it is, still drawing its bitmap.
+        /// </summary>
+        public override void OnViewRecycled(Java.Lang.Object holder)
         {
             this.ClearHolder(holder);
-            base.OnViewDetachedFromWindow(holder);
+            base.OnViewRecycled(holder);
         }
 
         /// <summary>
