@@ -1,6 +1,6 @@
-using System.Text;
-using Android.StandIn;
+using System.IO.IsolatedStorage;
 using MvvmCross;
+using Pridavex.Core.Services.Interfaces;
 using Pridavex.Core.Services.PromptService;
 using Xunit;
 
@@ -68,13 +68,17 @@ public class EditDeleteReorderTests
         device.Execute("tap No");
         Assert.Contains("\"bob\"", device.Execute("screen"));
 
+        var bob = Mvx.IoCProvider.Resolve<ITokenService>().GetTokens().Single(t => t.UserName == "bob").ID;
         device.Execute("swipe 2");
         device.Execute("tap Delete");
         device.Execute("tap Yes");
         Assert.DoesNotContain("\"bob\"", device.Execute("screen"));
         // Nothing of the deleted account is left in the secure storage file.
-        var store = Directory.GetFiles(Phone.DataFolder, "Pridavex.Passly.Storage", SearchOption.AllDirectories);
-        Assert.DoesNotContain("bob", Encoding.UTF8.GetString(File.ReadAllBytes(Assert.Single(store))));
+        using (var store = new StreamReader(new IsolatedStorageFileStream("Pridavex.Passly.Storage", FileMode.Open, FileAccess.Read, IsolatedStorageFile.GetUserStoreForApplication())))
+        {
+            Assert.DoesNotContain(bob, store.ReadToEnd());
+        }
+
         PhoneFixture.Restart(device);
         var screen = device.Execute("screen");
         Assert.Contains("\"alice\"", screen);
