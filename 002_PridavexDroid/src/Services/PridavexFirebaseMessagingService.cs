@@ -57,9 +57,10 @@ namespace Pridavex.Droid.Services
             }
 
             _remoteMessage = message;
+            _pushData = default;
 
-            // Either key may be absent; a missing content key leaves the earlier value or null,
-            // which the processor treats as an unknown message.
+            // Either key may be absent; a missing content key leaves null, which the processor
+            // treats as an unknown message.
             if (_remoteMessage.Data.ContainsKey(ContentBundleKey))
             {
                 var data = _remoteMessage.Data[ContentBundleKey];
@@ -76,28 +77,31 @@ namespace Pridavex.Droid.Services
                 _pushData.Item2 = msg;
             }
 
+            // The queued run keeps this message's data, whatever later messages leave in the fields.
+            var (pushData, remoteMessage) = (_pushData, _remoteMessage);
+
             // Dependency injection may not be ready when the app is cold-started by a push, so
             // handling waits for setup.
-            GlobalSetupMonitor.Instance.EnqueuePostSetupTask(ProcessPushAsync);
+            GlobalSetupMonitor.Instance.EnqueuePostSetupTask(() => ProcessPushAsync(pushData, remoteMessage));
         }
 
-        private async Task ProcessPushAsync()
+        private async Task ProcessPushAsync((string, string) pushData, RemoteMessage remoteMessage)
         {
             if (Mvx.IoCProvider.TryResolve(out IPushService pushService) &&
                 Mvx.IoCProvider.TryResolve(out IPromptService promptService))
             {
                 // Without content there is no request to confirm; cancelling lets the awaiter stop
                 // waiting.
-                if (string.IsNullOrEmpty(_pushData.Item1))
+                if (string.IsNullOrEmpty(pushData.Item1))
                 {
                     PushAwaiter.TaskCompletionSource.TrySetCanceled();
-                    Log.LogError("Unknown message content from {from}: {id}", _remoteMessage.From, _remoteMessage.MessageId);
+                    Log.LogError("Unknown message content from {from}: {id}", remoteMessage.From, remoteMessage.MessageId);
                     return;
                 }
 
                 try
                 {
-                    var data = SerializeHelper.DeserializeObject<Auth>(_pushData.Item1);
+                    var data = SerializeHelper.DeserializeObject<Auth>(pushData.Item1);
 
                     // The awaiter is completed only after the content has deserialised, so a parse
                     // failure ends up as its exception instead.
@@ -120,7 +124,7 @@ namespace Pridavex.Droid.Services
                         // The notification id comes from the home realm, so a new push for the
                         // same realm replaces the old notification instead of stacking.
                         int id = data.HomeRealm.GetHashCode();
-                        SendLocalNotification(BaseContext, _pushData.Item1, _pushData.Item2, id);
+                        SendLocalNotification(BaseContext, pushData.Item1, pushData.Item2, id);
                         //show screen if device is locked
                         AndroidHelper.WakeUpLockScreen(Tag);
                     }

@@ -59,6 +59,11 @@ namespace Pridavex.Droid.Services.Prompt
 					null,
 					null);
 			}
+			else
+			{
+				// A recycled row may still show the icon of another option.
+				textView.SetCompoundDrawablesWithIntrinsicBounds(null, null, null, null);
+			}
 
 			if (AddMarginForImage)
 			{

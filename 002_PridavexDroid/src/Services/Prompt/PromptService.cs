@@ -28,11 +28,13 @@ namespace Pridavex.Droid.Services.Prompt
         }
 
         /// <summary>
-        /// The duration argument is not passed on; the toast uses the ToastConfig default.
+        /// Without a duration the toast uses the ToastConfig default.
         /// </summary>
         public IDisposable ShowToast(string message, TimeSpan? duration = null)
         {
-            return toastService.Show(new ToastConfig(message));
+            var config = new ToastConfig(message);
+            if (duration is { } length) config.Duration = length;
+            return toastService.Show(config);
         }
         public IDisposable ShowAlertDialog(AlertConfig config)
         {
@@ -66,8 +68,7 @@ namespace Pridavex.Droid.Services.Prompt
 
         public void ShowLoading(string message, string title = null)
         {
-            // Only the message is forwarded, so the title argument is dropped here.
-            dialogService.ShowLoading(message);
+            dialogService.ShowLoading(message, title);
         }
 
         public void HideLoading()

@@ -52,10 +52,12 @@ namespace Pridavex.Droid.Views.LoginAccount
                     {
                         // Deferred with Post so Width and Height are read when the queued action
                         // runs on the UI thread rather than at assignment, when the view may not
-                        // be measured yet and both can still be 0.
+                        // be measured yet and both can still be 0. The path is the one set now,
+                        // whatever ImageUrl holds when the action runs.
+                        var svgPath = imageUrl;
                         Post(() =>
                         {
-                            using (var image = service.GetImageFromSvgResource(imageUrl, Width, Height) as Android.Graphics.Bitmap)
+                            using (var image = service.GetImageFromSvgResource(svgPath, Width, Height) as Android.Graphics.Bitmap)
                             {
                                 SetImageBitmap(image);
                             }
