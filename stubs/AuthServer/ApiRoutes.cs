@@ -64,9 +64,10 @@ internal static class ApiRoutes
             };
         });
 
-        app.MapGet("/api/softtoken/{serial}/{pin}", (string serial, string pin) =>
+        app.MapPost("/api/softtoken", async (HttpRequest http) =>
         {
-            var value = state.ActivateSoftToken(serial, pin);
+            var activation = JsonConvert.DeserializeAnonymousType(await ReadBodyAsync(http), new { serial = "", pin = "" });
+            var value = state.ActivateSoftToken(activation?.serial, activation?.pin);
             return value == null ? Results.NotFound() : JsonResult.Of(value);
         });
     }

@@ -87,14 +87,12 @@ public class TokenValidationService : ITokenValidationService
     }
 
     /// <summary>
-    /// GET /api/softtoken/{serial}/{pin} on SoftTokenServiceAddress; a successful response holds
-    /// the soft-token value as a JSON string.
+    /// POST /api/softtoken on SoftTokenServiceAddress with the serial and PIN in the body, so they
+    /// stay out of the logged address; a successful response holds the soft-token value as a JSON
+    /// string.
     /// </summary>
     public Task<ResponseWrapper<string, string>> GetSoftTokenResponse(string serialNumber, string activationPin)
-    {
-        var apiMethod = $"/api/softtoken/{Uri.EscapeDataString(serialNumber)}/{Uri.EscapeDataString(activationPin)}";
-        return new CustomHttpClient(SoftTokenServiceAddress).RequestServer<string, string>(apiMethod, null);
-    }
+        => new CustomHttpClient(SoftTokenServiceAddress).RequestServer<object, string>("/api/softtoken", new { serial = serialNumber, pin = activationPin });
 
     /// <summary>
     /// (user name max length, secret key max length), the same for every account type.
