@@ -53,7 +53,6 @@ public class AddAccountModelTests
         var token = Assert.Single(Tokens.GetTokens());
         Assert.Equal((softToken.Serial, softToken.Seed, 8, AccountType.AuthAnvilSoftToken),
             (token.UserName, token.Key, token.Digits, token.AccountType));
-        using var log = new StreamReader(new FileStream(Mvx.IoCProvider.Resolve<IAppFiles>().GetAbsoluteTxtLogPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        Assert.DoesNotContain(softToken.Pin, log.ReadToEnd());
+        Assert.DoesNotContain(softToken.Pin, TestApp.ReadLog());
     }
 }

@@ -80,10 +80,7 @@ public class SignInServerTests : IAsyncLifetime
         }
 
         // The posted registration is not written to the log.
-        using (var log = new StreamReader(new FileStream(Mvx.IoCProvider.Resolve<IAppFiles>().GetAbsoluteTxtLogPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-        {
-            Assert.DoesNotContain(Data.PushTagString, log.ReadToEnd());
-        }
+        Assert.DoesNotContain(Data.PushTagString, TestApp.ReadLog());
 
         var serverKey = account.DevicePublicKey;
         var used = await Push.RegisterDevice(token, info.Result);

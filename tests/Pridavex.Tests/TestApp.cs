@@ -86,6 +86,15 @@ public sealed class TestApp : IMvxViewPresenter
         return server;
     }
 
+    /// <summary>
+    /// The text log so far, read while the app keeps it open for writing.
+    /// </summary>
+    public static string ReadLog()
+    {
+        using var log = new StreamReader(new FileStream(Mvx.IoCProvider.Resolve<IAppFiles>().GetAbsoluteTxtLogPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        return log.ReadToEnd();
+    }
+
     public Task<bool> Show(MvxViewModelRequest request)
     {
         var viewModel = ((MvxViewModelInstanceRequest)request).ViewModelInstance;
