@@ -48,7 +48,7 @@ namespace Pridavex.Core
             //Register other IOC
             Mvx.IoCProvider.RegisterType<ITokenService, TokenService>();
             Mvx.IoCProvider.RegisterType<ITokenGenerationModel, TokenGenerationModel>();
-            Mvx.IoCProvider.RegisterType<IOneTimePasswordProvider, OneTimePasswordProviderProvider>();
+            Mvx.IoCProvider.RegisterType<IOneTimePasswordProvider, OneTimePasswordProvider>();
             Mvx.IoCProvider.RegisterType<ITOTPAlgorithmTimePeriodService, TOTPAlgorithmTimePeriodService>();
             Mvx.IoCProvider.RegisterType<ITokenValidationService, TokenValidationService>();
             Mvx.IoCProvider.RegisterType<ILoginAccountModel, LoginAccountModel>();

@@ -38,7 +38,7 @@ public class OneTimePasswordTests
     {
         Assert.Equal(expected, new OneTimePassword(Secret, digits, counter).GetCode());
         // The provider keeps leading zeros.
-        Assert.Equal(expected.ToString("D" + digits), new OneTimePasswordProviderProvider().GetCode(Secret, digits, counter));
+        Assert.Equal(expected.ToString("D" + digits), new OneTimePasswordProvider().GetCode(Secret, digits, counter));
     }
 
     [Fact]
@@ -53,7 +53,7 @@ public class OneTimePasswordTests
             {
                 step = Step;
                 code = new OneTimePassword(secret, 8, 30).GetCode();
-                provided = new OneTimePasswordProviderProvider().GetCode(secret, 8, 30);
+                provided = new OneTimePasswordProvider().GetCode(secret, 8, 30);
             }
             while (step != Step);
 

@@ -3,7 +3,7 @@ using Pridavex.Core.Services.Interfaces;
 
 namespace Pridavex.Core.Services
 {
-	public class OneTimePasswordProviderProvider: IOneTimePasswordProvider
+	public class OneTimePasswordProvider: IOneTimePasswordProvider
 	{
 		/// <summary>
 		/// The returned string is zero padded to the code length, so leading zeros are kept.
