@@ -32,11 +32,11 @@ namespace Pridavex.Core.Services.PromptService
         /// <summary>
         /// Shows the alert dialog asynchronous.
         /// </summary>
-        /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
+        /// <param name="title">The title.</param>
         /// <param name="buttonText">The button text.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
-        Task ShowAlertDialogAsync(string title, string message, string buttonText,
+        Task ShowAlertDialogAsync(string message, string title, string buttonText,
             CancellationToken? cancellationToken = default);
 
         /// <summary>
@@ -55,12 +55,12 @@ namespace Pridavex.Core.Services.PromptService
         /// <summary>
         /// Shows the confirm dialog async.
         /// </summary>
-        /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
+        /// <param name="title">The title.</param>
         /// <param name="buttonTextOk">The button text ok.</param>
         /// <param name="buttonTextCancel">The button text cancel.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
-        Task<bool> ShowConfirmDialogAsync(string title, string message, string buttonTextOk,
+        Task<bool> ShowConfirmDialogAsync(string message, string title, string buttonTextOk,
             string buttonTextCancel, CancellationToken? cancellationToken = default);
 
         /// <summary>
@@ -73,9 +73,9 @@ namespace Pridavex.Core.Services.PromptService
         /// <summary>
         /// Shows the progress.
         /// </summary>
-        /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
-        void ShowLoading(string title, string? message = null);
+        /// <param name="title">The title.</param>
+        void ShowLoading(string message, string? title = null);
 
         /// <summary>
         /// Hides the progress.
@@ -85,11 +85,11 @@ namespace Pridavex.Core.Services.PromptService
         /// <summary>
         /// Shows the disposable progress.
         /// </summary>
-        /// <param name="title">The title.</param>
         /// <param name="message">The message.</param>
+        /// <param name="title">The title.</param>
         /// <param name="onCanceled">The on canceled.</param>
         /// <param name="cancelText">The cancel text.</param>
-        IDisposable ShowDisposableLoading(string title, string? message = null, Action? onCanceled = null,
+        IDisposable ShowDisposableLoading(string message, string? title = null, Action? onCanceled = null,
             string? cancelText = null);
 
         /// <summary>
