@@ -19,9 +19,9 @@ namespace Pridavex.Core.Services
 		/// Code length comes before the counter, as in the string-key overload; the code is zero
 		/// padded the same way.
 		/// </summary>
-		public string GetCode(byte[] secretKey, int codeLength, long time)
+		public string GetCode(byte[] secretKey, int codeLength, long counter)
 		{
-			var oneTimePassword = new OneTimePassword(secretKey, codeLength, time);
+			var oneTimePassword = new OneTimePassword(secretKey, codeLength, counter);
 			var code = oneTimePassword.GetCode();
 			return code.ToString().PadLeft(codeLength, '0');
 		}

@@ -20,10 +20,10 @@ namespace Pridavex.Core.ViewModels
         /// <summary>
         /// Sends the response.
         /// </summary>
-        /// <param name="id">The identifier.</param>
-        /// <param name="answer">The answer.</param>
-        Task<ResponseWrapper<string, string>> SendResponseAsync(string id, string answer, string userName, 
-            string serviceName, string? otp = null);
+        /// <param name="allowed">Whether the request is allowed.</param>
+        /// <param name="reason">The reason.</param>
+        Task<ResponseWrapper<string, string>> SendResponseAsync(string allowed, string reason, string authId, 
+            string homeRealm, string? accountHash = null);
 
         /// <summary>
         /// Gets the remain time.

@@ -59,11 +59,11 @@ namespace Pridavex.Core.ViewModels
         }
 
 
-        public async Task<ResponseWrapper<string, string>> SendResponseAsync(string result, string reason,
+        public async Task<ResponseWrapper<string, string>> SendResponseAsync(string allowed, string reason,
             string authId, string homeRealm, string accountHash = null)
         {
             // The account hash is optional and passed on even when null.
-            return await pushService.SendConfirmationResponseAsync(result, reason, authId, homeRealm, accountHash);
+            return await pushService.SendConfirmationResponseAsync(allowed, reason, authId, homeRealm, accountHash);
         }
 
         #endregion

@@ -18,7 +18,7 @@ public interface IPushService
     /// <summary>
     /// Processes the result of an authentication confirmation and sends the appropriate push notification response.
     /// </summary>
-    Task ProcessConfirmationRequest(Auth auth, AuthAnswer authAnswer = null, bool response = true);
+    Task ProcessConfirmationRequest(Auth auth, AuthAnswer authAnswer = null, bool isCheckForPendingNeeded = true);
 
     /// <summary>
     /// Checks for pending push notification confirmations from the backup channel and processes them if found.
@@ -44,19 +44,19 @@ public interface IPushService
     /// Account info
     /// This REST call retrieves the number of devices activated with an account and the number of devices still available to be activated
     /// </summary>
-    Task<ResponseWrapper<AccountResponseModel, string>?> GetAccountInfo(string username, string password);
+    Task<ResponseWrapper<AccountResponseModel, string>?> GetAccountInfo(string authId, string homeRealm);
 
     /// <summary>
     /// Sends a confirmation response.
     /// </summary>
-    /// <param name="userName">The user name.</param>
-    /// <param name="serviceName">The service name.</param>
-    /// <param name="requestId">The request identifier.</param>
-    /// <param name="key">The key.</param>
-    /// <param name="otp">The otp.</param>
+    /// <param name="allowed">Whether the request is allowed.</param>
+    /// <param name="reason">The reason.</param>
+    /// <param name="authId">The request identifier.</param>
+    /// <param name="homeRealm">The home realm.</param>
+    /// <param name="accountHash">The account hash.</param>
     /// <returns>Response wrapper.</returns>
-    Task<ResponseWrapper<string, string>> SendConfirmationResponseAsync(string userName, string serviceName, string requestId,
-        string key, string? otp = null);
+    Task<ResponseWrapper<string, string>> SendConfirmationResponseAsync(string allowed, string reason, string authId,
+        string homeRealm, string? accountHash = null);
 
     /// <summary>
     /// Tries to find pending requests for the current user.

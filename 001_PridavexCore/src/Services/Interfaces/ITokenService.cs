@@ -28,8 +28,8 @@ namespace Pridavex.Core.Services.Interfaces
         /// <summary>
         /// Deletes the token.
         /// </summary>
-        /// <param name="userName">Username.</param>
-        void DeleteToken(string userName);
+        /// <param name="tokenId">Id of the token.</param>
+        void DeleteToken(string tokenId);
 
         /// <summary>
         /// Marks the token as approved.

@@ -47,11 +47,11 @@ namespace Pridavex.Core.Services.Interfaces
         /// <summary>
         /// Asynchronously retrieves a software token response.
         /// </summary>
-        /// <param name="tokenId">The identifier of the software token to retrieve.</param>
-        /// <param name="tokenURL">The URL from which to retrieve the software token.</param>
+        /// <param name="serialNumber">The serial number of the software token to retrieve.</param>
+        /// <param name="activationPin">The activation PIN of the software token.</param>
         /// <returns>A task that represents the asynchronous operation. The task result contains a ResponseWrapper with the
         /// response.</returns>
-        Task<ResponseWrapper<string, string>> GetSoftTokenResponse(string tokenId, string tokenURL);
+        Task<ResponseWrapper<string, string>> GetSoftTokenResponse(string serialNumber, string activationPin);
 
         /// <summary>
         /// Gets information about the maximum allowed length for specific edit fields associated with the specified
