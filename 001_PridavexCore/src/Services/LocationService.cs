@@ -66,8 +66,6 @@ namespace Pridavex.Core.Services
         /// </summary>
         private void OnLocation(MvxGeoLocation location)
         {
-            var lat = location.Coordinates.Latitude;
-            var lon = location.Coordinates.Longitude;
             watcher.Stop();
         }
 

@@ -65,11 +65,11 @@ public class EditAccountViewModel : BaseViewModel<EditAccountViewModel.EditAccou
     {
         if (EditFieldsViewModel.ValidateUserName() && EditFieldsViewModel.ValidateServiceName())
         {
-            var tokenBytes = ((ISecureStorage)storageService).Retrieve(accountModel.TokenId);
+            var tokenBytes = storageService.Retrieve(accountModel.TokenId);
             var token = ObjectSerializerHelper.XmlDeserializeFromBytes<Token>(tokenBytes);
             token.UserName = EditFieldsViewModel.UserName;
             token.Service = EditFieldsViewModel.ServiceName;
-            ((ISecureStorage)storageService).Store(accountModel.TokenId, ObjectSerializerHelper.XmlSerializeToByte(token));
+            storageService.Store(accountModel.TokenId, ObjectSerializerHelper.XmlSerializeToByte(token));
 
             await NavigationService.Close(this);
         }

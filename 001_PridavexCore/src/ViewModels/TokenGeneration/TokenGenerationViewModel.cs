@@ -95,7 +95,7 @@ public class TokenGenerationModel : ITokenGenerationModel
         if (codeInfo == null)
             return string.Empty;
 
-        var tokenBytes = ((ISecureStorage)storageService).Retrieve(codeInfo.TokenId);
+        var tokenBytes = storageService.Retrieve(codeInfo.TokenId);
         var token = ObjectSerializerHelper.XmlDeserializeFromBytes<Token>(tokenBytes);
 
         // On-premises secret keys are hex strings, not the form passed to the time-based overload.
@@ -105,7 +105,7 @@ public class TokenGenerationModel : ITokenGenerationModel
 
         token.Counter++;
         var tokenBytesToStore = ObjectSerializerHelper.XmlSerializeToByte(token);
-        ((ISecureStorage)storageService).Store(codeInfo.TokenId, tokenBytesToStore);
+        storageService.Store(codeInfo.TokenId, tokenBytesToStore);
 
         return displayCode;
     }
