@@ -112,17 +112,17 @@ namespace Pridavex.Droid.Misc.Swipe
       _swipeEnabled = enabled;
     }
 
-    public override bool OnMove(RecyclerView p0, RecyclerView.ViewHolder p1, RecyclerView.ViewHolder p2)
+    public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
     {
       return false;
     }
 
-    public override void OnSwiped(RecyclerView.ViewHolder p0, int p1)
+    public override void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction)
     {
       if (!_swipeEnabled)
         return;
 
-      var pos = p0.AdapterPosition;
+      var pos = viewHolder.AdapterPosition;
 
       // A different row was open before; queue it so it is redrawn closed.
       if (_swipedPos != pos)
