@@ -78,30 +78,30 @@ namespace Pridavex.Droid.Services
             }
         }
 
-        public Task<bool> ContainsAsync(string v)
+        public Task<bool> ContainsAsync(string key)
         {
-            return Task.FromResult(Contains(v));
+            return Task.FromResult(Contains(key));
         }
 
-        public Task StoreAsync(string v, byte[] bytes)
+        public Task StoreAsync(string key, byte[] bytes)
         {
-            Store(v, bytes);
+            Store(key, bytes);
             return Task.FromResult(0);
         }
 
-        public Task<string> RetrieveStringAsync(string v)
+        public Task<string> RetrieveStringAsync(string key)
         {
-            return Task.FromResult(RetrieveString(v));
+            return Task.FromResult(RetrieveString(key));
         }
 
-        public Task<byte[]> RetrieveAsync(string v)
+        public Task<byte[]> RetrieveAsync(string key)
         {
-            return Task.FromResult(Retrieve(v));
+            return Task.FromResult(Retrieve(key));
         }
 
-        public Task<T> RetrieveAsync<T>(string v)
+        public Task<T> RetrieveAsync<T>(string key)
         {
-            return Task.FromResult(Retrieve<T>(v));
+            return Task.FromResult(Retrieve<T>(key));
         }
 
         public Task StoreAsync(string key, string value)
@@ -155,16 +155,16 @@ namespace Pridavex.Droid.Services
             Save();
         }
 
-        public string RetrieveString(string v)
+        public string RetrieveString(string key)
         {
-            var data = this.Retrieve(v);
+            var data = this.Retrieve(key);
 
             return ObjectSerializerHelper.XmlDeserializeFromBytes<string>(data);
         }
 
-        public T Retrieve<T>(string v)
+        public T Retrieve<T>(string key)
         {
-            var data = this.RetrieveString(v);
+            var data = this.RetrieveString(key);
 
             // Convert.ChangeType works only for target types convertible from string, for example
             // "42" to int 42.
