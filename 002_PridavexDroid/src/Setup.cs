@@ -61,11 +61,11 @@ namespace Pridavex.Droid
             // binding.
             registry.RegisterCustomBindingFactory<ScannerView>(
                 "Scanning",
-                (itml) => new ScannerViewTargetBinding(itml));
+                (scannerView) => new ScannerViewTargetBinding(scannerView));
 
             registry.RegisterCustomBindingFactory<ImageView>(
                 "Svg",
-                binary => new ResourceSvgPathToImageTargetBinding(binary));
+                imageView => new ResourceSvgPathToImageTargetBinding(imageView));
 
             // Custom factories are registered before the base ones.
             base.FillTargetFactories(registry);
