@@ -113,7 +113,7 @@ namespace Pridavex.Droid
             base.InitializeLastChance(iocProvider);
             // Registered in the last-chance phase, after the framework and its plugins are
             // initialized.
-            iocProvider.RegisterSingleton<IPushService>(new PushService(ApplicationContext, "productionpassly"));
+            iocProvider.RegisterSingleton<IPushService>(new PushService(ApplicationContext, BasePushService.ProductionEnvironment));
             // Relies on IMvxLocationWatcher and IPromptService from InitializeFirstChance.
             iocProvider.RegisterSingleton<ILocationService>(new LocationService(iocProvider.Resolve<IMvxLocationWatcher>(), Mvx.IoCProvider.Resolve<IPromptService>()));
         }
