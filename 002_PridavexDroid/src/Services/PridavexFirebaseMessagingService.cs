@@ -39,10 +39,7 @@ namespace Pridavex.Droid.Services
         public const string NotificationIdBundleKey = "notificationId";
         public const string ContentBundleKey = "content";
         private const string MessageBundleKey = "message";
-        private const int ActionIntentRequestCode = 12345;
 
-        private (string, string) _pushData;
-        private RemoteMessage _remoteMessage;
         private const string Tag = "PridavexFirebaseMessagingServiceScreenLockTag";
 
         public override void OnMessageReceived(RemoteMessage message)
@@ -56,33 +53,29 @@ namespace Pridavex.Droid.Services
                 return;
             }
 
-            _remoteMessage = message;
-            _pushData = default;
+            (string, string) pushData = default;
 
             // Either key may be absent; a missing content key leaves null, which the processor
             // treats as an unknown message.
-            if (_remoteMessage.Data.ContainsKey(ContentBundleKey))
+            if (message.Data.ContainsKey(ContentBundleKey))
             {
-                var data = _remoteMessage.Data[ContentBundleKey];
+                var data = message.Data[ContentBundleKey];
                 Log.LogInformation("{key} received", ContentBundleKey);
                 Log.LogDebug("Parsed {key}", ContentBundleKey);
-                _pushData.Item1 = data;
+                pushData.Item1 = data;
             }
 
-            if (_remoteMessage.Data.ContainsKey(MessageBundleKey))
+            if (message.Data.ContainsKey(MessageBundleKey))
             {
-                var msg = _remoteMessage.Data[MessageBundleKey];
+                var msg = message.Data[MessageBundleKey];
                 Log.LogInformation("{key}: {content}", MessageBundleKey, msg);
                 Log.LogDebug("Parsed {key}", MessageBundleKey);
-                _pushData.Item2 = msg;
+                pushData.Item2 = msg;
             }
-
-            // The queued run keeps this message's data, whatever later messages leave in the fields.
-            var (pushData, remoteMessage) = (_pushData, _remoteMessage);
 
             // Dependency injection may not be ready when the app is cold-started by a push, so
             // handling waits for setup.
-            GlobalSetupMonitor.Instance.EnqueuePostSetupTask(() => ProcessPushAsync(pushData, remoteMessage));
+            GlobalSetupMonitor.Instance.EnqueuePostSetupTask(() => ProcessPushAsync(pushData, message));
         }
 
         private async Task ProcessPushAsync((string, string) pushData, RemoteMessage remoteMessage)
